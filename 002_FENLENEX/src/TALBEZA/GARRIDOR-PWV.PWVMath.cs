@@ -173,9 +173,9 @@ namespace TALBEZA
 
 			ResultR.Extremes.ForEach(e =>{
 
-				// Maps a reversed index r back to forward order as Length - r, which is one past
-				// the true position; for a 10-sample array, r = 0 becomes 10, not 9.
-				e.Index = data.Length - e.Index;
+				// Maps a reversed index r back to forward order as Length - 1 - r; for a 10-sample
+				// array, r = 0 becomes 9.
+				e.Index = data.Length - 1 - e.Index;
 			});
 
 			// Restores forward order so that minimums and maximums read from earliest to latest.
@@ -233,7 +233,7 @@ namespace TALBEZA
 
 			ResultR.Extremes.ForEach(e =>{
 
-				e.Index = data.Length - e.Index;
+				e.Index = data.Length - 1 - e.Index;
 			});
 
 			ResultR.Extremes.Reverse();
