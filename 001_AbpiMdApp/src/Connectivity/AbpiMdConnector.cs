@@ -194,7 +194,7 @@ namespace AbpiMdApp.Connectivity
         {
             App.Log.Info("ABPI device detection scan started.");
             ComList comList = new ComList();
-            List<COMPort> ports = comList.GetComPorts();
+            COMPort[] ports = comList.GetComPorts() ?? new COMPort[0];
 
             foreach (COMPort port in ports)
             {

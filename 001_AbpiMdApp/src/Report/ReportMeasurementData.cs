@@ -1,5 +1,4 @@
-using AbpiMdApp.Report.Extensions;
-using FENLENEX.Data;
+using static AbpiMdApp.Extensions;
 using ProtoBuf;
 using System;
 
