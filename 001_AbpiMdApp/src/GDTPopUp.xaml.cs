@@ -8,16 +8,9 @@ using System.Windows.Input;
 using System.Drawing.Imaging;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using FENLENEX.CustomControls;
-using ABIM.Garridor.ViewModels;
-using QuickConverter;
 using System.Windows.Media.Effects;
 using PdfSharp.Pdf.Annotations;
 using System.Windows.Interop;
-using ABIM.Garridor.Services;
-using R4SmartClass;
-using ABIMeasurementNamespace;
-using AbpiMdApp.GDT;
 
 namespace AbpiMdApp
 {

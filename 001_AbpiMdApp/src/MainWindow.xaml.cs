@@ -1539,7 +1539,7 @@ namespace AbpiMdApp
 
         private void GDTStatusBarItem_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            this.NavigationControl.SelectedIndex = 3;
+            this.NavigationControl.SelectedIndex = 4;
             this.SettingsNavigationControl.SelectedIndex = 1;
         }
 
