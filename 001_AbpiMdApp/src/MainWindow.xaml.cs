@@ -311,6 +311,7 @@ namespace AbpiMdApp
 
             Extensions.EntityHelper<GlobalAppSettingsViewModel, GlobalAppSettingsViewModel>.Copy(DataSerializer.LoadFileOrDefault<GlobalAppSettingsViewModel>() ?? new GlobalAppSettingsViewModel(), Settings);
             GlobalAppSettings.PropertyChanged += (s, e) => DataSerializer.SaveObject(Settings);
+            this.CheckUsbModules();
 
             this.SelectedLanguage = GetLanguageSettings();
             WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.IncludeInvariantCulture = false;
@@ -1764,7 +1765,7 @@ namespace AbpiMdApp
                 MessageBox.Show(Localization.Get("PWVInsufficientData") + recalculationError);
                 return;
             }
-            var modal = new PWVDialog(data);
+            var modal = new Dialogs.PWVDialog(data);
             modal.ShowDialog();
 
             if (modal.DialogResult == true)

@@ -1,9 +1,6 @@
-using AbpiMdApp.Constants;
 using AbpiMdApp.Measurement;
 using TALBEZA;
 using GDTParser.V21;
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using ProtoBuf;
 using System;
 using System.Collections.Generic;

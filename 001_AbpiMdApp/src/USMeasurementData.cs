@@ -13,7 +13,6 @@ namespace AbpiMdApp
     /// </summary>
     [ProtoContract]
     [Serializable]
-    [ProtoInclude(1000, typeof(ReportMeasurementData))]
     public class USMeasurementData : INotifyPropertyChanged
     {
         /// <summary>

@@ -1,4 +1,3 @@
-using AbpiMdApp.Resources;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,7 +53,7 @@ namespace AbpiMdApp.Converters
 
                 // Only one message is shown. The first matching check in this chain wins,
                 // whichever side reported it.
-                if (leftErrors.Any(x => x == MeasurementErrors.AnomalyDetected) || rightErrors.Any(x => x == MeasurementErrors.AnomalyDetected))
+                else if (leftErrors.Any(x => x == MeasurementErrors.AnomalyDetected) || rightErrors.Any(x => x == MeasurementErrors.AnomalyDetected))
                     errorString = ErrorData.ErrorNumberToErrorString(2);
                 else if (leftErrors.Any(x => x == MeasurementErrors.NoOscillations) || rightErrors.Any(x => x == MeasurementErrors.NoOscillations))
                     errorString = ErrorData.ErrorNumberToErrorString(1);

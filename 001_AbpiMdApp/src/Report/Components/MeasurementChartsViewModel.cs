@@ -282,7 +282,7 @@ namespace AbpiMdApp.Report.Components
 			return ((measurement?.Id == Measurement?.Id) &&
 				(Measurement != null && measurement?.IsLeftArmMeasurement == Measurement?.IsLeftArmMeasurement));
 		}
-		private enum ValueType
+		internal enum ValueType
 		{
 			Systolic = 0,
 			Diastolic = 1,
@@ -294,7 +294,7 @@ namespace AbpiMdApp.Report.Components
 		/// Error 0 means there is no error. In that case a value of 0 shows as "N/A", and any other
 		/// value is formatted as a whole number by default.
 		/// </summary>
-		private string GetValueString(int Error, ValueType ValueType, double Value, string FormatString = "{0:F0}")
+		internal static string GetValueString(int Error, ValueType ValueType, double Value, string FormatString = "{0:F0}")
 		{
 			var error = string.Empty;
 

@@ -95,7 +95,7 @@ namespace AbpiMdApp.Report.Components
 
 			// With both codes clear, a zero or unparseable value shows N/A, otherwise the value
 			// with two decimals, e.g. 0.953 gives 0.95.
-			if (bE == (int)MeasurementErrors.NoError && aE == (int)MeasurementErrors.NoError)
+			if (bE == (int)MeasurementErrors.None && aE == (int)MeasurementErrors.None)
 			{
 				float f_value;
 				var result = float.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out f_value);
