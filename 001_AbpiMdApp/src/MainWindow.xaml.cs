@@ -4,7 +4,6 @@ using AbpiMdApp.GDT;
 using AbpiMdApp.Measurement;
 using AbpiMdApp.mRECORDS;
 using AbpiMdApp.Report;
-using AbpiMdApp.Report.Components;
 using AbpiMdApp.Report.Interfaces;
 using AbpiMdApp.Report.Models;
 using AbpiMdApp.Settings;

@@ -1,8 +1,4 @@
-using AbpiMdApp.Device;
-using AbpiMdApp.Fonts;
 using AbpiMdApp.Report;
-using AbpiMdApp.UC;
-using AbpiMdApp.Visualizations;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -3,7 +3,7 @@ using System.ComponentModel;
 
 namespace AbpiMdApp;
 
-public class PropertyChangedTemplate
+public class PropertyChangedTemplate : INotifyPropertyChanged
 {
     public event PropertyChangedEventHandler PropertyChanged;
 

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace AbpiMdApp
+namespace AbpiMdApp.Report.Models
 {
 	#region Measurement Data Model
 

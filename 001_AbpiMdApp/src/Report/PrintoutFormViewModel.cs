@@ -105,7 +105,7 @@ namespace AbpiMdApp.Report
 			set
 			{
 				measurementMetadata = value;
-				NotifyPropertyChanged("measurementMetadata");
+				NotifyPropertyChanged("MeasurementMetadata");
 			}
 		}
 
@@ -344,7 +344,7 @@ namespace AbpiMdApp.Report
 			// re-read.
 			GlobalAppSettings.PropertyChanged += (s, e) =>
 			{
-				this.NotifyPropertyChanged(null);
+				this.NotifyPropertyChanged((string)null);
 			};
 		}
 	}

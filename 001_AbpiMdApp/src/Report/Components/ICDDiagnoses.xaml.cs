@@ -1,5 +1,4 @@
 using AbpiMdApp.Report.Interfaces;
-using AbpiMdApp.Settings;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,3 @@
-using AbpiMdApp.Settings;
-using AbpiMdApp.Tools;
 using System.ComponentModel;
 
 namespace AbpiMdApp.Report.Components

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
-using Constants;
 using ElveNo;
 
 namespace AbpiMdApp.Report.Components

@@ -1,4 +1,3 @@
-using AbpiMdApp.Settings;
 using System.Windows;
 using System.Windows.Controls;
 

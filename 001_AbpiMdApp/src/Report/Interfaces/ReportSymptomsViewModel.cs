@@ -1,5 +1,4 @@
 using AbpiMdApp.Report.Models;
-using AbpiMdApp.Settings;
 using ProtoBuf;
 using System;
 using System.Collections.Generic;

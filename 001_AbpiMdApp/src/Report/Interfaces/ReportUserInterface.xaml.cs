@@ -8,23 +8,16 @@ using WinForms = System.Windows.Forms;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Windows.Threading;
-using Microsoft.WindowsAPICodePack.Dialogs;
-using AbpiMdApp.Interface;
 
 
 using System.Collections.Concurrent;
 using System.Windows.Documents;
 using System.Windows.Controls.Primitives;
-using AbpiMdApp.Dialogs;
 using System.Globalization;
-using AbpiMdApp.Tools;
 using AbpiMdApp.Report.Models;
 using AbpiMdApp.Report.Interfaces;
-using QuickConverter;
 using System.Reactive.Linq;
 using System.Reactive.Concurrency;
-using AbpiMdApp.Dialogs;
-using Syncfusion.XlsIO;
 using AbpiMdApp.Report;
 using AbpiMdApp.Settings;
 
@@ -109,13 +102,13 @@ namespace AbpiMdApp.Report.Interfaces
             // saved when the check fails.
             if (!Locks.CheckCredentials(Locks.LockType.PWV_USB, null))
             {
-                MessageBox.Show(AbpiMdApp.Tools.Localization.Get("PWVUsbRequired"));
+                MessageBox.Show(Localization.Get("PWVUsbRequired"));
                 return;
             }
 
             // Explicit cast: throws if the dominant-arm measurement is not a
             // ReportMeasurementData.
-            Models.ReportMeasurementData data = (AbpiMdApp.Report.Models.ReportMeasurementData)Model.DominantArmMeasurement;
+            ReportMeasurementData data = (ReportMeasurementData)Model.DominantArmMeasurement;
             
 
             // The measurement carries its own patient copy. It is refreshed from the report and
@@ -158,7 +151,7 @@ namespace AbpiMdApp.Report.Interfaces
                     unableToCalculateMessage = Environment.NewLine + $"As both ABI values are lower than 0.9 or missing, a dependable result PWV value cannot be calculated.";
                 }
 
-                MessageBox.Show(AbpiMdApp.Tools.Localization.Get("PWVInsufficientData") + unableToCalculateMessage);
+                MessageBox.Show(Localization.Get("PWVInsufficientData") + unableToCalculateMessage);
                 return;
             }
 
@@ -169,7 +162,7 @@ namespace AbpiMdApp.Report.Interfaces
                 // Value throws if either result is null, so a true DialogResult requires both
                 // values to be set. N2 gives two decimals in the current culture, e.g. 9.456 →
                 // "9.46".
-                MessageBox.Show(AbpiMdApp.Tools.Localization.Get("PWVCalculationSuccessful") + " " + Environment.NewLine + Environment.NewLine + AbpiMdApp.Tools.Localization.Get("PWVEstimatedcfPWV") + " is " +  data.PWVData.PWVValue.Value.ToString("N2") + ". " + Environment.NewLine + Localization.Get("PWVbaPWV") + " is " + data.PWVData.baPWVValue.Value.ToString("N2")  + ".");
+                MessageBox.Show(Localization.Get("PWVCalculationSuccessful") + " " + Environment.NewLine + Environment.NewLine + Localization.Get("PWVEstimatedcfPWV") + " is " +  data.PWVData.PWVValue.Value.ToString("N2") + ". " + Environment.NewLine + Localization.Get("PWVbaPWV") + " is " + data.PWVData.baPWVValue.Value.ToString("N2")  + ".");
             }
 
             // Ends the auto-save once the dialog has closed.
