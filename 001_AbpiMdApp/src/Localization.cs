@@ -1,4 +1,3 @@
-using WPFLocalizeExtension.Engine;
 using WPFLocalizeExtension.Extensions;
 
 namespace AbpiMdApp

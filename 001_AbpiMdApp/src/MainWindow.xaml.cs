@@ -558,7 +558,7 @@ namespace AbpiMdApp
                             || ev.EventArgs.PropertyName == "Physician"
                             || ev.EventArgs.PropertyName == "Description")
                             {
-                                DataSerializer.SaveObject(DocumentModel.MeasurementData, DocumentModel.MeasurementData.Id, LoginSettings.UserName);
+                                DataSerializer.SaveObject(DocumentBrachialModel.MeasurementData, DocumentBrachialModel.MeasurementData.Id, LoginSettings.UserName);
                             }
                             if (ev.EventArgs.PropertyName == "InstitutionData")
                             {
@@ -1712,7 +1712,7 @@ namespace AbpiMdApp
 
         private void openmRECORDS(object sender, RequestNavigateEventArgs e)
         {
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
 

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Windows;
 using System.Windows.Data;
 using AbpiMdApp.Report.Components;
 
@@ -12,6 +14,11 @@ namespace AbpiMdApp.Converters
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
+            // Nothing is shown until both bound values are resolved.
+            if (values.Any(v => v == null || v == DependencyProperty.UnsetValue))
+            {
+                return null;
+            }
             string[] formatAndKind = ((string)parameter).Split('/');
             var kind = (MeasurementChartsViewModel.ValueType)Enum.Parse(typeof(MeasurementChartsViewModel.ValueType), formatAndKind[1], true);
 
