@@ -10,7 +10,7 @@ namespace AbpiMdApp.Connectivity.Updates
     public class UpdateManager
     {
         string _urlPrefix;
-        string BaseUpdatesUrl = "https://software.vendor.example/updates";
+        string BaseUpdatesUrl = Properties.Settings.Default.firmware_update_server;
         public UpdateManager(string urlPrefix)
         {
             _urlPrefix = urlPrefix;
@@ -19,7 +19,7 @@ namespace AbpiMdApp.Connectivity.Updates
             Boolean.TryParse((System.Configuration.ConfigurationManager.GetSection("applicationSettings/AbpiMdApp.Properties.Settings") as System.Configuration.ClientSettingsSection)?.Settings.Get("TestFw")?.Value?.ValueXml?.InnerText, out bool testFw);
             if (testFw)
             {
-                BaseUpdatesUrl = "https://software.vendor.example/updatesTest";
+                BaseUpdatesUrl = Properties.Settings.Default.firmware_update_server + "Test";
             }
         }
 
