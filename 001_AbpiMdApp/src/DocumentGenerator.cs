@@ -24,7 +24,6 @@ namespace AbpiMdApp
         {
             using (var bitmap = new Bitmap((int)(PageWidth / 72 * Dpi), (int)(PageHeight / 72 * Dpi)))
             using (var image = new MemoryStream())
-            using (var document = new PdfDocument())
             {
                 bitmap.SetResolution(Dpi, Dpi);
                 using (Graphics graphics = Graphics.FromImage(bitmap))
@@ -33,14 +32,24 @@ namespace AbpiMdApp
                     DrawPage(graphics, model);
                 }
                 bitmap.Save(image, ImageFormat.Png);
-                image.Position = 0;
+                SaveImageAsPdfPage(image, PageWidth, PageHeight, fileName);
+            }
+        }
 
+        /// <summary>
+        /// Writes a one-page PDF (width and height in points) filled by the image.
+        /// </summary>
+        internal static void SaveImageAsPdfPage(Stream image, double width, double height, string fileName)
+        {
+            image.Position = 0;
+            using (var document = new PdfDocument())
+            {
                 PdfPage page = document.AddPage();
-                page.Width = XUnit.FromPoint(PageWidth);
-                page.Height = XUnit.FromPoint(PageHeight);
+                page.Width = XUnit.FromPoint(width);
+                page.Height = XUnit.FromPoint(height);
                 using (XGraphics graphics = XGraphics.FromPdfPage(page))
                 {
-                    graphics.DrawImage(XImage.FromStream(image), 0, 0, PageWidth, PageHeight);
+                    graphics.DrawImage(XImage.FromStream(image), 0, 0, width, height);
                 }
                 document.Save(fileName);
             }

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Microsoft.Win32;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
 
 namespace AbpiMdApp.Report
 {
@@ -71,18 +69,9 @@ namespace AbpiMdApp.Report
                 var encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(bitmap));
                 using (var image = new MemoryStream())
-                using (var document = new PdfDocument())
                 {
                     encoder.Save(image);
-                    image.Position = 0;
-                    PdfPage page = document.AddPage();
-                    page.Width = XUnit.FromPoint(PageWidth * 0.75);
-                    page.Height = XUnit.FromPoint(PageHeight * 0.75);
-                    using (XGraphics graphics = XGraphics.FromPdfPage(page))
-                    {
-                        graphics.DrawImage(XImage.FromStream(image), 0, 0, page.Width.Point, page.Height.Point);
-                    }
-                    document.Save(dialog.FileName);
+                    DocumentGenerator.SaveImageAsPdfPage(image, PageWidth * 0.75, PageHeight * 0.75, dialog.FileName);
                 }
             }
             catch (IOException ex)

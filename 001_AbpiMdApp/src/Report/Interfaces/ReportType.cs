@@ -24,11 +24,6 @@ namespace AbpiMdApp.Report.Interfaces
             }
         }
 
-        public override string ToString()
-        {
-            return Name;
-        }
-
         public override bool Equals(object obj)
         {
             return obj is ReportType other && other.Value == Value;
