@@ -21,6 +21,17 @@ namespace OxyPlot.Wpf
             SizeChanged += (s, e) => InvalidatePlot(false);
         }
 
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            return new Size(double.IsInfinity(availableSize.Width) ? 0 : availableSize.Width,
+                double.IsInfinity(availableSize.Height) ? 0 : availableSize.Height);
+        }
+
+        protected override Size ArrangeOverride(Size finalSize)
+        {
+            return finalSize;
+        }
+
         public PlotModel Model
         {
             get { return model; }

@@ -1526,15 +1526,6 @@ namespace AbpiMdApp.App_GlobalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Update available: the device needs to be updated. Click here for more info..
-        /// </summary>
-        public static string NotificationABPIUpdateAvailable {
-            get {
-                return ResourceManager.GetString("NotificationABPIUpdateAvailable", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Data not synchronized..
         /// </summary>
         public static string NotSynchronized {
