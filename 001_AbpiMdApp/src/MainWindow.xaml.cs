@@ -1844,11 +1844,12 @@ namespace AbpiMdApp
                     RiskFactors = new RiskFactorsViewModel(new RiskFactorsModel())
                 };
                 ReportUserInterfaceViewModel.LeftArmUsed = Measurement.LeftArmUsed;
-                ReportUserInterfaceViewModel.LeftArmMeasurement = Measurement.IsBrachialOnly ? new ReportMeasurementData(Measurement) { IsLeftArmMeasurement = Measurement.LeftArmUsed } : ReportUserInterfaceViewModel.MeasurementList.List.First(f => f.Id == Measurement.Id);
+                ReportUserInterfaceViewModel.LeftArmMeasurement = Measurement.IsBrachialOnly ? new ReportMeasurementData(Measurement) { IsLeftArmMeasurement = Measurement.LeftArmUsed, IsRightArmMeasurement = !Measurement.LeftArmUsed } : ReportUserInterfaceViewModel.MeasurementList.List.First(f => f.Id == Measurement.Id);
 
                 if (!Measurement.IsBrachialOnly)
                 {
                     ReportUserInterfaceViewModel.MeasurementList.List.First(f => f.Id == Measurement.Id).IsLeftArmMeasurement = Measurement.LeftArmUsed;
+                    ReportUserInterfaceViewModel.MeasurementList.List.First(f => f.Id == Measurement.Id).IsRightArmMeasurement = !Measurement.LeftArmUsed;
                 }
                 ReportUserInterfaceViewModel.ReportId = Guid.NewGuid();
                 if (Measurement.IsBrachialOnly)

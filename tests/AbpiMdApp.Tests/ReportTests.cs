@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using AbpiMdApp.Export;
 using AbpiMdApp.Report;
 using AbpiMdApp.Report.Interfaces;
@@ -60,6 +61,64 @@ namespace AbpiMdApp.Tests
             Assert.Same(left, selection.GetLeftMeasurement());
             Assert.Same(right, selection.GetRightMeasurement());
             Assert.Null(new ReportMeasurementDataSelectionViewModel(new[] { new ReportMeasurementData() }).GetRightMeasurement());
+        }
+
+        [Fact]
+        public void ChoosingOnlyARightArmMeasurementRaisesItsChangesWithThePairSet()
+        {
+            var right = new ReportMeasurementData { IsRightArmMeasurement = true };
+            var report = new ReportMetadataViewModel { LeftArmMeasurement = new ReportMeasurementData() };
+            int changes = 0;
+            report.PropertyChanged += (s, e) =>
+            {
+                Assert.Same(right, report.DominantArmMeasurement);
+                changes++;
+            };
+
+            report.SetMeasurements(null, right);
+
+            Assert.True(changes > 0);
+            Assert.False(report.LeftArmUsed);
+        }
+
+        [Fact]
+        public void ReopenedReportKeepsItsRiskFactorsAndSymptoms()
+        {
+            // The measurements' WPF members cannot be loaded off Windows; the report is stored here without them.
+            ProtoBuf.Meta.RuntimeTypeModel.Default.Add(typeof(ReportMeasurementData), false);
+            string folder = Path.Combine(Path.GetTempPath(), "ralvinex-report-" + Guid.NewGuid().ToString("N"));
+            var report = new ReportMetadataViewModel { ReportId = Guid.NewGuid() };
+            report.RiskFactors.List[0].IsSelected = true;
+            int riskFactors = report.RiskFactors.List.Count;
+            int symptoms = report.ReportSymptoms.List.Count;
+
+            try
+            {
+                DataSerializer.SaveObject(report, report.ReportId, "doctor@example.org", folder);
+                DataSerializer.SaveObject(DataSerializer.LoadFiles<ReportMetadataViewModel>(folder, "doctor@example.org").Single(), report.ReportId, "doctor@example.org", folder);
+                var reopened = DataSerializer.LoadFiles<ReportMetadataViewModel>(folder, "doctor@example.org").Single();
+
+                Assert.Equal(riskFactors, reopened.RiskFactors.List.Count);
+                Assert.Equal(symptoms, reopened.ReportSymptoms.List.Count);
+                Assert.True(reopened.RiskFactors.List[0].IsSelected);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void TickingARiskFactorChangesTheReport()
+        {
+            var report = new ReportMetadataViewModel();
+            report.RiskFactors = new RiskFactorsViewModel(new Report.Models.RiskFactorsModel());
+            string changed = null;
+            report.PropertyChanged += (s, e) => changed = e.PropertyName;
+
+            report.RiskFactors.List[0].IsSelected = true;
+
+            Assert.Equal(nameof(ReportMetadataViewModel.RiskFactors), changed);
         }
     }
 }

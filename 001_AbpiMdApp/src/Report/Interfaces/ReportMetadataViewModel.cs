@@ -36,6 +36,16 @@ namespace AbpiMdApp.Report.Interfaces
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>
+        /// A change inside the diagnoses, symptoms or risk factors is raised as a change of that section.
+        /// </summary>
+        public ReportMetadataViewModel()
+        {
+            icdDiagnoses.PropertyChanged += ICDDiagnosesChanged;
+            reportSymptoms.PropertyChanged += ReportSymptomsChanged;
+            riskFactors.PropertyChanged += RiskFactorsChanged;
+        }
+
         [ProtoMember(1)]
         public Guid? ReportId { get => reportId; set { reportId = value; NotifyPropertyChanged(nameof(ReportId)); } }
 
@@ -107,13 +117,13 @@ namespace AbpiMdApp.Report.Interfaces
         public bool LeftArmUsed { get => leftArmUsed; set { leftArmUsed = value; NotifyPropertyChanged(nameof(LeftArmUsed)); } }
 
         [ProtoMember(11)]
-        public ICDDiagnosesViewModel ICDDiagnoses { get => icdDiagnoses; set { icdDiagnoses = value; NotifyPropertyChanged(nameof(ICDDiagnoses)); } }
+        public ICDDiagnosesViewModel ICDDiagnoses { get => icdDiagnoses; set { icdDiagnoses = Forward(icdDiagnoses, value, ICDDiagnosesChanged); NotifyPropertyChanged(nameof(ICDDiagnoses)); } }
 
         [ProtoMember(12)]
-        public ReportSymptomsViewModel ReportSymptoms { get => reportSymptoms; set { reportSymptoms = value; NotifyPropertyChanged(nameof(ReportSymptoms)); } }
+        public ReportSymptomsViewModel ReportSymptoms { get => reportSymptoms; set { reportSymptoms = Forward(reportSymptoms, value, ReportSymptomsChanged); NotifyPropertyChanged(nameof(ReportSymptoms)); } }
 
         [ProtoMember(13)]
-        public RiskFactorsViewModel RiskFactors { get => riskFactors; set { riskFactors = value; NotifyPropertyChanged(nameof(RiskFactors)); } }
+        public RiskFactorsViewModel RiskFactors { get => riskFactors; set { riskFactors = Forward(riskFactors, value, RiskFactorsChanged); NotifyPropertyChanged(nameof(RiskFactors)); } }
 
         [ProtoMember(14)]
         public bool PrintGraphs { get => printGraphs; set { printGraphs = value; NotifyPropertyChanged(nameof(PrintGraphs)); } }
@@ -135,13 +145,34 @@ namespace AbpiMdApp.Report.Interfaces
 
         /// <summary>
         /// The measurements chosen for the left and the right arm; the dominant one's arm becomes the arm used.
+        /// All three are set before any change is raised, so listeners see the chosen pair.
         /// </summary>
         public void SetMeasurements(ReportMeasurementData leftArmMeasurement, ReportMeasurementData rightArmMeasurement)
         {
-            LeftArmMeasurement = leftArmMeasurement;
-            RightArmMeasurement = rightArmMeasurement;
-            LeftArmUsed = DominantArmMeasurement != null && DominantArmMeasurement == leftArmMeasurement;
+            this.leftArmMeasurement = leftArmMeasurement;
+            this.rightArmMeasurement = rightArmMeasurement;
+            leftArmUsed = DominantArmMeasurement != null && DominantArmMeasurement == leftArmMeasurement;
+            NotifyPropertyChanged(nameof(LeftArmMeasurement));
+            NotifyPropertyChanged(nameof(RightArmMeasurement));
+            NotifyPropertyChanged(nameof(DominantArmMeasurement));
+            NotifyPropertyChanged(nameof(LeftArmUsed));
         }
+
+        /// <summary>
+        /// Moves the handler from the section held before to the one set now, and gives the new one back.
+        /// </summary>
+        private static T Forward<T>(T previous, T value, PropertyChangedEventHandler handler) where T : class, INotifyPropertyChanged
+        {
+            if (previous != null) previous.PropertyChanged -= handler;
+            if (value != null) value.PropertyChanged += handler;
+            return value;
+        }
+
+        private void ICDDiagnosesChanged(object sender, PropertyChangedEventArgs e) => NotifyPropertyChanged(nameof(ICDDiagnoses));
+
+        private void ReportSymptomsChanged(object sender, PropertyChangedEventArgs e) => NotifyPropertyChanged(nameof(ReportSymptoms));
+
+        private void RiskFactorsChanged(object sender, PropertyChangedEventArgs e) => NotifyPropertyChanged(nameof(RiskFactors));
 
         public void NotifyPropertyChanged(string property)
         {

@@ -11,7 +11,7 @@ namespace AbpiMdApp.Report.Interfaces
     [ProtoContract]
     public class ReportSymptomsViewModel : PropertyChangedTemplate
     {
-        [ProtoMember(1, IsRequired = false)]
+        [ProtoMember(1, IsRequired = false, OverwriteList = true)]
         public System.Collections.ObjectModel.ObservableCollection<ReportSymptomViewModel> List { get; set; } = new System.Collections.ObjectModel.ObservableCollection<ReportSymptomViewModel>();
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace AbpiMdApp.Report.Interfaces
         /// Protobuf-net tag 1. Items restored by deserialization have no change forwarding
         /// attached.
         /// </summary>
-        [ProtoMember(1, IsRequired = false)]
+        [ProtoMember(1, IsRequired = false, OverwriteList = true)]
            
         public System.Collections.ObjectModel.ObservableCollection<RiskFactorViewModel> List { get; set; } = new System.Collections.ObjectModel.ObservableCollection<RiskFactorViewModel>();
 
