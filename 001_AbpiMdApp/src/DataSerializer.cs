@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using AbpiMdApp.GDT;
 using AbpiMdApp.Settings;
 using ProtoBuf;
@@ -72,47 +71,22 @@ namespace AbpiMdApp
             }
         }
 
+        /// <summary>
+        /// No older settings format exists: there is nothing to convert.
+        /// </summary>
         public static MainWindow.OnlineSettingsModel ConvertOnlineSettings()
         {
-            return Convert<MainWindow.OnlineSettingsModel>();
+            return null;
         }
 
         public static InstitutionData ConvertInstitution()
         {
-            return Convert<InstitutionData>();
+            return null;
         }
 
         public static GDTSettingsViewModel ConvertGDTSettings()
         {
-            return Convert<GDTSettingsViewModel>();
-        }
-
-        /// <summary>
-        /// Reads a settings file of the older form (the object as plain XML, "TypeName.xml" in the settings folder),
-        /// stores it in the current form and deletes the old file; null when there is none.
-        /// </summary>
-        private static T Convert<T>() where T : class
-        {
-            var oldFile = new FileInfo(Path.Combine(SettingsFolder, typeof(T).Name + ".xml"));
-            if (!oldFile.Exists)
-            {
-                return null;
-            }
-            try
-            {
-                T result;
-                using (var stream = oldFile.OpenRead())
-                {
-                    result = (T)new XmlSerializer(typeof(T)).Deserialize(stream);
-                }
-                SaveObject(result);
-                oldFile.Delete();
-                return result;
-            }
-            catch (Exception)
-            {
-                return null;
-            }
+            return null;
         }
 
         private static string DataFolder<T>()

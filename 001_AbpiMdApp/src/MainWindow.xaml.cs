@@ -382,11 +382,11 @@ namespace AbpiMdApp
 
 
 
-                            var watcher = new FileSystemWatcher(fo.DirectoryName, fo.Name)
+                            GDTOutputWatcher = new FileSystemWatcher(fo.DirectoryName, fo.Name)
                             {
                                 EnableRaisingEvents = true
                             };
-                            watcher.Deleted += (a, o) => TrySync();
+                            GDTOutputWatcher.Deleted += (a, o) => TrySync();
                         }
                     }
                     else
@@ -395,6 +395,7 @@ namespace AbpiMdApp
                         {
                             GDTInputWatcher.Dispose();
                             GDTInputWatcher = null;
+                            GDTOutputWatcher?.Dispose();
                             App.Log.Info("GDT Watcher stopped");
                         }
                         catch (Exception ex)
@@ -418,11 +419,11 @@ namespace AbpiMdApp
 
                 var fo = new FileInfo(GDTSettings.OutputFilePath);
 
-                var watcher = new FileSystemWatcher(fo.DirectoryName, fo.Name)
+                GDTOutputWatcher = new FileSystemWatcher(fo.DirectoryName, fo.Name)
                 {
                     EnableRaisingEvents = true
                 };
-                watcher.Deleted += (a, o) => TrySync();
+                GDTOutputWatcher.Deleted += (a, o) => TrySync();
                 if (fi.Exists)
                 {
                     new Task(() => GDTInputWatcher_Created(null, new FileSystemEventArgs(WatcherChangeTypes.Created, fi.DirectoryName, fi.Name))).Start();
@@ -500,6 +501,8 @@ namespace AbpiMdApp
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
+                    // The history is the logged-in user's: read it before anything of it is uploaded.
+                    this.Model.LoadMeasurementHistory();
                     if (!this.FirstConnect)
                     {
                         return;
@@ -872,6 +875,8 @@ namespace AbpiMdApp
         #endregion
 
         private FileSystemWatcher GDTInputWatcher;
+        // Kept here so that it is not collected: it sends a pending result when the output file is deleted.
+        private FileSystemWatcher GDTOutputWatcher;
         private GDTSettingsViewModel _GDTSettings;
 
         public GDTSettingsViewModel GDTSettings

@@ -33,11 +33,6 @@ namespace AbpiMdApp
             Measurement = new MeasurementData();
             Connector = new AbpiMdConnector();
             Connector.MeasurementReceived += Connector_MeasurementReceived;
-            // The history is the logged-in user's, so it is read again for each login.
-            if (MainWindow.LoginSettings != null)
-            {
-                MainWindow.LoginSettings.UserLoggedIn += (s, e) => Application.Current.Dispatcher.Invoke(LoadMeasurementHistory);
-            }
             LastSynchronizationTime = DataSerializer.LoadFileOrDefault<string>("SyncTime") ?? Localization.Get("NotSynchronized");
         }
 

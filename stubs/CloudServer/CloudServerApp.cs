@@ -1,6 +1,7 @@
 // Stand-in for the cloud account server (a sign-in service): the requests the app makes, served on this machine.
 // Accounts come from accounts.json beside it (or --accounts FILE); an SMS code is printed on the console instead of
-// being sent; uploaded measurements are stored as JSON files in the uploads folder (or --uploads DIR).
+// being sent; uploaded measurements are stored as JSON files in the uploads folder (or --uploads DIR). The updates
+// folder beside it is served under /updates (the program's appcast), and /register says where accounts come from.
 // Start: dotnet run --project stubs/CloudServer -- --urls http://127.0.0.1:5080
 using System;
 using System.Collections.Concurrent;
@@ -11,6 +12,7 @@ using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.FileProviders;
 
 namespace CloudServer
 {
@@ -59,6 +61,16 @@ namespace CloudServer
                 string header = request.Headers.Authorization.ToString();
                 return header.StartsWith("Bearer ") && tokens.TryGetValue(header.Substring(7), out Account account) ? account : null;
             }
+
+            app.UseStaticFiles(new StaticFileOptions()
+            {
+                FileProvider = new PhysicalFileProvider(Path.Combine(AppContext.BaseDirectory, "updates")),
+                RequestPath = "/updates"
+            });
+
+            app.MapGet("/register", () => Results.Content(
+                "<html><body><h1>Registration</h1><p>This server has no registration. Its accounts are listed in "
+                + "accounts.json beside it: add one there and restart the server.</p></body></html>", "text/html"));
 
             app.MapGet("/api/ping", () => Results.Ok("ok"));
 

@@ -26,7 +26,7 @@ namespace AbpiMdApp.Tests
             string text = Line("8000", recordType) + Line("8100", "00000") + Line("8315", "ABPI_20") + Line("8316", "PRAXIS01")
                 + Line("9206", "3") + Line("9218", "02.10") + Line("3000", "4711") + Line("3101", "Müller") + Line("3102", "Jörg")
                 + Line("3103", "24121958") + Line("3110", "1") + Line("3107", "Hauptstraße 5") + Line("3106", "10115 Berlin")
-                + Line("8410", "ABI01");
+                + Line("8402", "ABI_MD") + Line("8410", "ABI01");
             // As the practice software writes it to disk, read back as the program reads it.
             return Windows1252.GetString(Windows1252.GetBytes(text));
         }
@@ -49,6 +49,7 @@ namespace AbpiMdApp.Tests
             Assert.Equal("Hauptstraße 5", request.PatientStreet);
             Assert.Equal("10115 Berlin", request.PatientResidence);
             Assert.Equal("ABI01", request.TestId);
+            Assert.Equal("ABI_MD", request.DeviceAndMethodSpecificField);
         }
 
         [Fact]

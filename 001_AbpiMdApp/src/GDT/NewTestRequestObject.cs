@@ -38,6 +38,11 @@ namespace GDTParser.V21
         public string PatientResidence { get; set; }
         [ProtoMember(12)]
         public string TestId { get; set; }
+        /// <summary>
+        /// Field 8402, handed back unchanged in the result (6310).
+        /// </summary>
+        [ProtoMember(13)]
+        public string DeviceAndMethodSpecificField { get; set; }
 
         /// <summary>
         /// Reads a 6302 record; false, leaving this object as it was, for a text without one or with a malformed line.
@@ -64,6 +69,7 @@ namespace GDTParser.V21
                     case "3107": PatientStreet = field.Value; break;
                     case "3106": PatientResidence = field.Value; break;
                     case "8410": TestId = field.Value; break;
+                    case "8402": DeviceAndMethodSpecificField = field.Value; break;
                 }
             }
             return true;
