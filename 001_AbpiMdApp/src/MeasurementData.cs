@@ -121,10 +121,10 @@ namespace AbpiMdApp
             Id = Guid.NewGuid();
 
             MeasurementPoints = new BindingList<MeasurementSample>();
-            // Builds one sample for each arm waveform entry. A null or empty leg waveform list
-            // contributes 0. Otherwise each leg list is read at the same index, so it needs at
-            // least as many entries as ArmWaveforms.
-            for (int i = 0; i < measurementBuffer.ArmWaveforms.Count(); i++)
+            // Builds one sample for each arm waveform entry; a null arm list gives none. A null or
+            // empty leg waveform list contributes 0. Otherwise each leg list is read at the same
+            // index, so it needs at least as many entries as ArmWaveforms.
+            for (int i = 0; i < (measurementBuffer.ArmWaveforms?.Count() ?? 0); i++)
             {
                 var tmpSample = new MeasurementSample
                 {
@@ -163,9 +163,11 @@ namespace AbpiMdApp
                 RightSmartArmBrachialPressure = new BloodPressure(measurementBuffer.SmartArmRightResults);
             }
 
-            HeartRate = measurementBuffer.ArmResults.HR;
+            HeartRate = measurementBuffer.ArmResults?.HR ?? 0;
             IsBrachialOnly = measurementBuffer.MeasurementType == MeasurementType.BP;
-            IsSmartArm = LeftSmartArm.HasValue || RightSmartArm.HasValue;
+            IsSmartArm = LeftSmartArmBrachialPressure != null || RightSmartArmBrachialPressure != null;
+            // The buffer carries no SPAMP, so it is marked absent as in the parameterless constructor.
+            SPAMP = -200;
             // The buffer carries a single date, so the start and end are the same.
             MeasureStart = measurementBuffer.MeasurementDate;
             MeasureEnd = measurementBuffer.MeasurementDate;
@@ -518,9 +520,10 @@ namespace AbpiMdApp
         }
 
         /// <summary>
-        /// Stored data is keyed by tag 227, so the number must stay unchanged.
+        /// Stored data is keyed by tag 227, so the number must stay unchanged. Written even when
+        /// zero, so that a stored 0 is not replaced on load by the Int32.MaxValue the field starts with.
         /// </summary>
-        [ProtoMember(227, IsRequired = false)]
+        [ProtoMember(227, IsRequired = true)]
         public int Index
         {
             get { return index; }

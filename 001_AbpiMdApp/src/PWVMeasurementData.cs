@@ -430,9 +430,10 @@ namespace AbpiMdApp
 
         /// <summary>
         /// Tag 227 is separate from 27, which PWVData uses. Stored records are read by tag, so
-        /// neither may be renumbered.
+        /// neither may be renumbered. Written even when zero, so that a stored 0 is not replaced on
+        /// load by the Int32.MaxValue the field starts with.
         /// </summary>
-        [ProtoMember(227, IsRequired = false)]
+        [ProtoMember(227, IsRequired = true)]
         public int Index
         {
             get { return index; }

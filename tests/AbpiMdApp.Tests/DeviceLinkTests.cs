@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using AbpiMdApp.Connectivity;
 using AbpiMdApp.Connectivity.Models;
@@ -50,6 +53,42 @@ namespace AbpiMdApp.Tests
             Assert.Equal(new short[] { 1, -2, 300, 4, 5 }, buffer.ArmWaveforms);
             Assert.Equal(new short[] { 10, 11, 12, 13, 14 }, buffer.LeftLegWaveforms);
             Assert.Equal(new short[] { 20, 21, 22, 23, 24 }, buffer.RightLegWaveforms);
+        }
+
+        [Fact]
+        public void MeasurementWithoutArmCuffOrWaveformsIsConverted()
+        {
+            var buffer = new MeasurementBufferModel();
+            buffer.ProcessData(MeasurementPacket(241, Epoch, 0, Ints(3)));
+            buffer.ProcessData(MeasurementPacket(246, Epoch, 1, Results(130, 85, 100, 2, 71, 11, 0)));
+            buffer.ProcessData(MeasurementPacket(252, Epoch, 2, Results(118, 78, 90, 1, 70, 9, 0)));
+            buffer.ProcessData(MeasurementPacket(253, Epoch, 3, Results(122, 80, 94, 1, 70, 9, 0)));
+
+            var measurement = new MeasurementData(buffer);
+
+            Assert.Null(measurement.EndBrachialPressure);
+            Assert.Equal(0, measurement.HeartRate);
+            Assert.Empty(measurement.MeasurementPoints);
+            Assert.Equal(130f, measurement.EndLeftAnklePressure.SystolicPressure);
+            Assert.True(measurement.IsSmartArm);
+            Assert.Equal(-200, measurement.SPAMP);
+        }
+
+        [Fact]
+        public void LiveParsingGoesOnAfterAPacketThatLostAByte()
+        {
+            // The processor's timer is WPF's, which cannot be made here; live parsing does not use it.
+            var processor = (SerialDataProcessor)RuntimeHelpers.GetUninitializedObject(typeof(SerialDataProcessor));
+            var received = new List<byte[]>();
+            var fields = BindingFlags.NonPublic | BindingFlags.Instance;
+            typeof(SerialDataProcessor).GetField("_packageBuffer", fields).SetValue(processor, new List<byte>());
+            typeof(SerialDataProcessor).GetField("<HandleReceivedPackage>k__BackingField", fields).SetValue(processor, (Action<byte[]>)received.Add);
+            byte[] broken = Reply("BootloaderIdle").Where((b, i) => i != 5).ToArray();
+            byte[] whole = Reply("OK\r\n");
+
+            typeof(SerialDataProcessor).GetMethod("ProcessReceivedData", fields).Invoke(processor, new object[] { broken.Concat(whole).Concat(whole).ToArray() });
+
+            Assert.Contains(whole, received);
         }
 
         [Fact]

@@ -1101,7 +1101,10 @@ namespace AbpiMdApp.Connectivity
         {
             int responseTimeout = customTimeout ?? _responseWaitTimeout;
             _port.Write(data);
-            _packageReceived.WaitOne(responseTimeout);
+            if (!_packageReceived.WaitOne(responseTimeout))
+            {
+                throw new TimeoutException("Timed out waiting for the device response.");
+            }
             return new ResponsePackage(LastReceivedPackage);
         }
 

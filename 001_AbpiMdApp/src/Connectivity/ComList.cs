@@ -49,7 +49,7 @@ namespace AbpiMdApp.Connectivity
                 {
                     // Devices points to a contiguous native array, so entry i starts at i times
                     // the struct size.
-                    DeviceData_t ptrResult = (DeviceData_t)Marshal.PtrToStructure(new IntPtr(deviceData.Devices.ToInt32() + i * sizeOfData), typeof(DeviceData_t));
+                    DeviceData_t ptrResult = (DeviceData_t)Marshal.PtrToStructure(new IntPtr(deviceData.Devices.ToInt64() + i * sizeOfData), typeof(DeviceData_t));
 
                     comPort[i] = new COMPort
                     {
@@ -58,7 +58,7 @@ namespace AbpiMdApp.Connectivity
                         PortFriendly = Marshal.PtrToStringAnsi(ptrResult.FriendlyName),
                         BusReportedDeviceDesc = Marshal.PtrToStringAnsi(ptrResult.BusReportedDeviceDesc),
                         DeviceDescription = Marshal.PtrToStringAnsi(ptrResult.DeviceDescription),
-                        IsABPI = Marshal.PtrToStringAnsi(ptrResult.BusReportedDeviceDesc).ToLower() == "abpi-20"
+                        IsABPI = Marshal.PtrToStringAnsi(ptrResult.BusReportedDeviceDesc)?.ToLower() == "abpi-20"
                     };
                 }
             }

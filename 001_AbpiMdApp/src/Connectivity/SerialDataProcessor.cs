@@ -52,9 +52,14 @@ namespace AbpiMdApp.Connectivity
 
             App.Log.Debug("Stopped timer.");
 
-            var arrMeasurementBytes = _receivedMeasurementBytes.ToArray();
+            byte[] arrMeasurementBytes;
+            // The serial-port thread adds to the list under the same lock.
+            lock (_receivedMeasurementBytes)
+            {
+                arrMeasurementBytes = _receivedMeasurementBytes.ToArray();
 
-            _receivedMeasurementBytes.Clear();
+                _receivedMeasurementBytes.Clear();
+            }
 
             ProcessReceivedMeasurementsData(arrMeasurementBytes);
         }
@@ -86,9 +91,19 @@ namespace AbpiMdApp.Connectivity
 
         public void InitializeSerialPort(AbpiSerialPort port)
         {
+            DetachSerialPort();
             _port = port;
             _port.DataReceived += SerialPortDataReceived;
             _port.ErrorReceived += SerialPortErrorReceived;
+        }
+
+        private void DetachSerialPort()
+        {
+            if (_port != null)
+            {
+                _port.DataReceived -= SerialPortDataReceived;
+                _port.ErrorReceived -= SerialPortErrorReceived;
+            }
         }
 
         private void SerialPortErrorReceived(object sender, SerialErrorReceivedEventArgs e)
@@ -112,7 +127,10 @@ namespace AbpiMdApp.Connectivity
 
                 if (StartWritingMeasurementBytes)
                 {
-                    _receivedMeasurementBytes.AddRange(data);
+                    lock (_receivedMeasurementBytes)
+                    {
+                        _receivedMeasurementBytes.AddRange(data);
+                    }
 
                     ItemsAddedToMeasurementBytesCollection = itemsRead;
                 }
@@ -121,8 +139,9 @@ namespace AbpiMdApp.Connectivity
             }
             catch (Exception e)
             {
-                // Unread input is thrown away after a failure, and the next packet is found by its
-                // start byte.
+                // Unread input and any partial packet are thrown away after a failure, and the next
+                // packet is found by its start byte.
+                _packageBuffer.Clear();
                 _port.DiscardInBuffer();
                 App.Log.Error("Error handling received data.", e);
             }
@@ -165,6 +184,13 @@ namespace AbpiMdApp.Connectivity
                         requiredLength = -1;
                         packageLength = 0;
                     }
+                    else if (requiredLength > -1 && packageLength == requiredLength + 4)
+                    {
+                        // A lost or damaged byte: the packet does not end where its length says.
+                        lstCurrentBytes.Clear();
+                        requiredLength = -1;
+                        packageLength = 0;
+                    }
                 }
             }
 
@@ -198,6 +224,14 @@ namespace AbpiMdApp.Connectivity
                         requiredLength = -1;
                         packageLength = 0;
                     }
+                    else if (requiredLength > -1 && packageLength == requiredLength + 4)
+                    {
+                        // A lost or damaged byte: the packet does not end where its length says.
+                        _packageBuffer.Clear();
+
+                        requiredLength = -1;
+                        packageLength = 0;
+                    }
                 }
             }
         }
@@ -205,6 +239,9 @@ namespace AbpiMdApp.Connectivity
         public void Dispose()
         {
             App.Log.Debug("SerialDataProcessor is disposing.");
+
+            DetachSerialPort();
+            _measurementBytesTimer.Stop();
 
             if (_receivedMeasurementBytes != null && _receivedMeasurementBytes.Any())
                 _receivedMeasurementBytes.Clear();
