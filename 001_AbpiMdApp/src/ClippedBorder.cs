@@ -46,9 +46,9 @@ namespace AbpiMdApp
             {
                 //Use RenderSize because it is rounded to 17 digits vs. 15 for Border.Width/Height
                 this.ClipRect.RadiusX = this.ClipRect.RadiusY = System.Math.Max(0, CornerRadius.TopLeft);
-                // The clip covers the whole border area. The top-left radius is used for all four
-                // corners: CornerRadius 8 gives a clip rounded by 8 everywhere.
-                this.ClipRect.Rect = new Rect(this.RenderSize);
+                // The clip covers the child's own area, in the child's coordinates. The top-left
+                // radius is used for all four corners: CornerRadius 8 gives a clip rounded by 8 everywhere.
+                this.ClipRect.Rect = new Rect(this.Child.RenderSize);
                 // This replaces any Clip the child had. The saved value is restored only through
                 // the Child setter.
                 this.Child.Clip = this.ClipRect;

@@ -42,37 +42,34 @@ namespace AbpiMdApp
         /// </summary>
         public UIElement ElementToClip
         {
-            // The save and restore logic runs only when this CLR property is set from code. XAML,
-            // bindings and direct SetValue calls write the dependency property without it.
+            // The save and restore logic runs in ElementToClipChanged, so it also runs when XAML,
+            // bindings and direct SetValue calls write the dependency property.
             get => (UIElement)GetValue(ElementToClipProperty);
-            set
+            set => SetValue(ElementToClipProperty, value);
+        }
+
+        private static void ElementToClipChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ClippingBorder border = (ClippingBorder)d;
+            if (e.OldValue is UIElement oldElement)
             {
-                if(ElementToClip != value)
-                {
-                    if (ElementToClip is not null)
-                    {
-                        ElementToClip.SetValue(ClipProperty, this.oldClip);
-                    }
+                oldElement.SetValue(ClipProperty, border.oldClip);
+            }
 
-                    if (value is not null)
-                    {
-                        this.oldClip = value.ReadLocalValue(ClipProperty);
-                    }
-                    else
-                    {
-                        this.oldClip = null;
-                    }
-
-                    SetValue(ElementToClipProperty, value);
-                }
-                
+            if (e.NewValue is UIElement value)
+            {
+                border.oldClip = value.ReadLocalValue(ClipProperty);
+            }
+            else
+            {
+                border.oldClip = null;
             }
         }
 
         /// <summary>
         /// Registered without render metadata, so a new value takes effect on the next OnRender.
         /// </summary>
-        public static readonly DependencyProperty ElementToClipProperty = DependencyProperty.Register("ElementToClip", typeof(UIElement), typeof(ClippingBorder));
+        public static readonly DependencyProperty ElementToClipProperty = DependencyProperty.Register("ElementToClip", typeof(UIElement), typeof(ClippingBorder), new PropertyMetadata(null, ElementToClipChanged));
         #endregion
 
         #region "Protected Methods"
@@ -88,9 +85,8 @@ namespace AbpiMdApp
             {
                 //Use RenderSize because it is rounded to 17 digits vs. 15 for Border.Width/Height
                 this.ClipRect.RadiusX = this.ClipRect.RadiusY = System.Math.Max(0, CornerRadius.TopLeft - BorderThickness.Left * 0.5);
-                // The rect starts at the element's own origin with the border's size, so it lines
-                // up only when the element sits at the border's top-left corner.
-                this.ClipRect.Rect = new Rect(this.RenderSize);
+                // The rect is the element's own area, in the element's coordinates.
+                this.ClipRect.Rect = new Rect(e.RenderSize);
                 e.Clip = this.ClipRect;
             }
         }

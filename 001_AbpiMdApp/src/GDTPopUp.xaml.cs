@@ -74,10 +74,10 @@ namespace AbpiMdApp
                     ((MainWindow)Application.Current.MainWindow).InputRequest = null;
                 }));
             }
-            catch(IOException)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
-                // After an IO failure the pending order is still cleared, and the user is told
-                // about the file problem.
+                // After an IO or access failure the pending order is still cleared, and the user
+                // is told about the file problem.
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     ((MainWindow)Application.Current.MainWindow).InputRequest = null;

@@ -16,7 +16,10 @@ namespace AbpiMdApp
             {
                 // Returns this machine's public IPv4 address as text from a public echo service,
                 // trailing newline included. Any failure, including no network, gives "Unknown".
-                return new WebClient().DownloadString("https://ipv4.icanhazip.com/");
+                using (var client = new WebClient())
+                {
+                    return client.DownloadString("https://ipv4.icanhazip.com/");
+                }
             }
             catch
             {

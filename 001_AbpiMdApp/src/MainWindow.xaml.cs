@@ -183,9 +183,9 @@ namespace AbpiMdApp
             var result = DataSerializer.LoadFileOrDefault<string>("language");
             if (string.IsNullOrWhiteSpace(result))
             {
-                SaveLanguageSettings("engb");
+                result = "engb";
+                SaveLanguageSettings(result);
             }
-            result ??= "engb";
             return result;
         }
 
@@ -607,6 +607,12 @@ namespace AbpiMdApp
                         }
                     }
 
+                    // A GDT result that waited for the documents (no one was logged in at start) is sent now.
+                    if (GDTSettings?.GDTEnabled == true)
+                    {
+                        TrySync();
+                    }
+
                     this.InvalidateVisual();
                 });
             }
@@ -780,8 +786,9 @@ namespace AbpiMdApp
                         MessageBox.Show(Localization.Get("GDTOutputExistsError"));
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    App.Log.Error("Could not write the GDT result file.", ex);
                 }
             }
 
@@ -963,6 +970,8 @@ namespace AbpiMdApp
             model.PlotMargins = new OxyThickness(0, 50, 0, 30);
             plot.Margin = new Thickness(0, 0, 0, -10);
 
+            // Set up again at each login and arm change: the axes of the last set-up go first.
+            model.Axes.Clear();
             model.Axes.Add(xAxis);
             model.Axes.Add(yAxis);
 
@@ -1526,7 +1535,7 @@ namespace AbpiMdApp
                 }
                 this.InputRequest = null;
             }
-            catch (System.IO.IOException)
+            catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException)
             {
                 this.InputRequest = null;
                 MessageBox.Show(Localization.Get("GDTInputFileError"));
@@ -1556,7 +1565,8 @@ namespace AbpiMdApp
         private void TrySync(bool Synchronous = false)
         {
             var measurementsToSync = Model.MeasurementList.FirstOrDefault(e => e.HasNotBeenGDTSynced && e.InputRequest != null);
-            if (measurementsToSync != null)
+            // The result's document needs the document models, which the login creates.
+            if (measurementsToSync != null && DocumentModel != null)
             {
                 if (!Synchronous)
                 {
@@ -1767,6 +1777,7 @@ namespace AbpiMdApp
                     recalculationError = Environment.NewLine + "As both ABI values are lower than 0.9 or missing, a dependable result PWV value cannot be calculated.";
                 }
                 MessageBox.Show(Localization.Get("PWVInsufficientData") + recalculationError);
+                dataSaveSubscription.Dispose();
                 return;
             }
             var modal = new Dialogs.PWVDialog(data);

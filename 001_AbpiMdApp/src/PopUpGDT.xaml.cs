@@ -23,6 +23,8 @@ public partial class PopUpGDT : Window
             Show();
             WindowState = WindowState.Normal;
         };
+        // The icon leaves the tray with the window.
+        Closed += delegate { ni.Dispose(); };
     }
 
     protected override void OnStateChanged(EventArgs e)

@@ -341,11 +341,22 @@ namespace AbpiMdApp.Report
 			ICDDiagnoses = new ICDDiagnosesViewModel(reportModel.ICDDiagnoses.First, reportModel.ICDDiagnoses.Second, reportModel.ICDDiagnoses.Third);
 
 			// A null property name tells bindings that every property changed, so BlackAndWhite is
-			// re-read.
-			GlobalAppSettings.PropertyChanged += (s, e) =>
+			// re-read. The static event holds this view model only weakly, so a replaced one can be
+			// collected; its handler then removes itself.
+			var self = new System.WeakReference<PrintoutFormViewModel>(this);
+			System.ComponentModel.PropertyChangedEventHandler settingsChanged = null;
+			settingsChanged = (s, e) =>
 			{
-				this.NotifyPropertyChanged((string)null);
+				if (self.TryGetTarget(out PrintoutFormViewModel model))
+				{
+					model.NotifyPropertyChanged((string)null);
+				}
+				else
+				{
+					GlobalAppSettings.PropertyChanged -= settingsChanged;
+				}
 			};
+			GlobalAppSettings.PropertyChanged += settingsChanged;
 		}
 	}
 }

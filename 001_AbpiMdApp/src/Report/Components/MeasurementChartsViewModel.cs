@@ -148,9 +148,10 @@ namespace AbpiMdApp.Report.Components
 
 			if (Measurement.Synchronized)
 			{
-        ArmOscilations = new PointCollection(Measurement.MeasurementPoints.Select((e, i) => new Point(i, e.BrachialPressure)));
-        LeftLegOscilations = new PointCollection(Measurement.MeasurementPoints.Select((e, i) => new Point(i, e.LeftAnklePressure)));
-        RightLegOscilations = new PointCollection(Measurement.MeasurementPoints.Select((e, i) => new Point(i, e.RightAnklePressure)));
+				// The detrended deflation window computed above.
+        ArmOscilations = new PointCollection(p1.Select((e, i) => new Point(i, e)));
+        LeftLegOscilations = new PointCollection(p2.Select((e, i) => new Point(i, e)));
+        RightLegOscilations = new PointCollection(p3.Select((e, i) => new Point(i, e)));
 			}
 			else
 			{
@@ -172,8 +173,8 @@ namespace AbpiMdApp.Report.Components
 			leftLegChartOrigin = "0.5 0.5";
 			rightLegChartOrigin = "0.5 0.5";
 
-			// The starting value of 1.0 is always replaced by the largest of the three spans,
-			// which is then capped at 1000.
+			// The starting value of 1.0 is replaced by the largest of the three spans, which is
+			// then capped at 1000; when every span is 0 it is 1.0 again, so no height is NaN.
 			var maxHeight = 1.0;
 			if (leftLegOscillationChartHeight > RightLegOscillationChartHeight)
 			{
@@ -187,6 +188,10 @@ namespace AbpiMdApp.Report.Components
 			if(maxHeight > 1000)
 			{
 				maxHeight = 1000;
+			}
+			else if (maxHeight == 0)
+			{
+				maxHeight = 1.0;
 			}
 
 			// Any series with a point above the shared maximum is scaled by 0.6. The chart heights
@@ -266,6 +271,10 @@ namespace AbpiMdApp.Report.Components
 			if (maxHeight > 1000)
 			{
 				maxHeight = 1000;
+			}
+			else if (maxHeight == 0)
+			{
+				maxHeight = 1.0;
 			}
 
 			armWaveformChartHeight = (armOscillationChartHeight / maxHeight) * 80;

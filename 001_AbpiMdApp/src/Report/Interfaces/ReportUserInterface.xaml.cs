@@ -152,6 +152,8 @@ namespace AbpiMdApp.Report.Interfaces
                 }
 
                 MessageBox.Show(Localization.Get("PWVInsufficientData") + unableToCalculateMessage);
+                pwvSubscription.Dispose();
+                patientSubscription.Dispose();
                 return;
             }
 
