@@ -17,13 +17,15 @@ namespace ElveNo
         /// </summary>
         public static string Encode(string input)
         {
-            var hash = SHA256.Create();
+            byte[] bytes;
+            using (var hash = SHA256.Create())
+            {
+                // Apply initial SHA-256 hash
+                bytes = hash.ComputeHash(Encoding.Unicode.GetBytes(input + Secret));
 
-            // Apply initial SHA-256 hash
-            byte[] bytes = hash.ComputeHash(Encoding.Unicode.GetBytes(input + Secret));
-
-            // Prepend and append secret and apply SHA-256 hash
-            bytes = hash.ComputeHash(Encoding.Unicode.GetBytes(Secret + Encoding.Unicode.GetString(bytes) + Secret));
+                // Prepend and append secret and apply SHA-256 hash
+                bytes = hash.ComputeHash(Encoding.Unicode.GetBytes(Secret + Encoding.Unicode.GetString(bytes) + Secret));
+            }
 
             // Convert to Base64
             string result = Convert.ToBase64String(bytes);

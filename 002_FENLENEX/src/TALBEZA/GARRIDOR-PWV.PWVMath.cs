@@ -63,8 +63,7 @@ namespace TALBEZA
 			if(Data == null)
 				throw new Exception ("The enumerable cannot be null.");
 
-			// Throws at exactly two items as well, although the message says two are enough.
-			if(Data.Count() <= 2)
+			if(Data.Count() < 2)
 				throw new Exception ("The count must be greater or equal than 2 to get sdev.");
 
 			double AverageValue = Data.Average();
