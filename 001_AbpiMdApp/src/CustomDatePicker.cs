@@ -22,17 +22,17 @@ namespace AbpiMdApp
         /// </summary>
         private static void OnWatermarkPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var test = d as CustomDatePicker;
-            if(test != null)
+            var picker = d as CustomDatePicker;
+            if(picker != null)
             {
-                var datepicker = test.GetTemplateChild("PART_TextBox") as DatePickerTextBox;
-                if(datepicker != null)
+                var textBox = picker.GetTemplateChild("PART_TextBox") as DatePickerTextBox;
+                if(textBox != null)
                 {
                     // The hint always shows this fixed format regardless of culture, e.g. "<text>
                     // (dd/MM/yyyy)".
                     string dateformat = "dd/MM/yyyy";
-                    var c = datepicker.Template.FindName("PART_Watermark", datepicker) as ContentControl;
-                    c.Content = e.NewValue?.ToString() + " (" + dateformat + ")";
+                    var watermark = textBox.Template.FindName("PART_Watermark", textBox) as ContentControl;
+                    watermark.Content = e.NewValue?.ToString() + " (" + dateformat + ")";
                 }
             }
         }
@@ -45,24 +45,24 @@ namespace AbpiMdApp
             base.OnApplyTemplate();
 
 
-            var datepicker = this.GetTemplateChild("PART_TextBox") as DatePickerTextBox;
+            var textBox = this.GetTemplateChild("PART_TextBox") as DatePickerTextBox;
             // The text box template must be applied first so that PART_Watermark exists for
             // FindName.
-            datepicker.ApplyTemplate();
+            textBox.ApplyTemplate();
 
             string dateformat = "dd/MM/yyyy";
-            var c = datepicker.Template.FindName("PART_Watermark", datepicker) as ContentControl;
-            c.Content = WatermarkText + " (" + dateformat + ")";
+            var watermark = textBox.Template.FindName("PART_Watermark", textBox) as ContentControl;
+            watermark.Content = WatermarkText + " (" + dateformat + ")";
             
-            var gd = this.GetTemplateChild("PART_DisabledVisual") as Grid;
-            gd.ApplyTemplate();
+            var disabledVisual = this.GetTemplateChild("PART_DisabledVisual") as Grid;
+            disabledVisual.ApplyTemplate();
             // Collapsed so the template's disabled overlay is never shown.
-            gd.Visibility = Visibility.Collapsed;
+            disabledVisual.Visibility = Visibility.Collapsed;
 
-            var bt = this.GetTemplateChild("PART_Button") as Button;
-            bt.ApplyTemplate();
+            var button = this.GetTemplateChild("PART_Button") as Button;
+            button.ApplyTemplate();
             // Lets the calendar button be narrower than the template's minimum width.
-            bt.MinWidth = 0;
+            button.MinWidth = 0;
 
         }
 

@@ -345,12 +345,6 @@ namespace AbpiMdApp
             mRECORDSPasswordBox.PasswordChanged += (s, e) => LoginSettings.Password = mRECORDSPasswordBox.Password;
             mRECORDSSMSBox.PasswordChanged += (s, e) => LoginSettings.SmsCode = mRECORDSSMSBox.Password;
 
-            var localApplicationData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-            var companyName = "GARRIDOR\\RalviNex";
-            var exeName = "RalviNex.exe";
-            var path = Path.Combine(localApplicationData, companyName, exeName);
-            var appCast = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-
             AutoUpdater.Start(Properties.Settings.Default.mrecords_update_server);
             AutoUpdater.ShowRemindLaterButton = true;
             AutoUpdater.ShowSkipButton = false;
@@ -750,7 +744,6 @@ namespace AbpiMdApp
                 transferObject.SoftwareName = "GARRIDORResults";
                 transferObject.SoftwareReleaseState = $"{Assembly.GetExecutingAssembly().GetName().Version}";
                 transferObject.TestName = Model.Measurement.InputRequest.TestId;
-                transferObject.DeviceAndMethodSpecificField = transferObject.DeviceAndMethodSpecificField;
                 transferObject.TestStatus = "Final";
                 transferObject.TreatmentDataDaySaved = Model.Measurement.MeasureStart;
                 transferObject.TreatmentDataTimeSaved = Model.Measurement.MeasureStart;
@@ -928,12 +921,12 @@ namespace AbpiMdApp
 
         private void setupPlot(Plot plot, PlotModel model, bool right = false)
         {
-            var xAxis = new LinearAxis()
+            var yAxis = new LinearAxis()
             {
                 Position = AxisPosition.Left,
                 Minimum = 0,
                 Maximum = 300,
-                TicklineColor = OxyColor.FromUInt32((uint)0xFFB3B2B2),
+                TicklineColor = OxyColor.FromUInt32(0xFFB3B2B2),
                 TickStyle = TickStyle.Outside,
                 MajorTickSize = 0,
                 MajorGridlineThickness = 0,
@@ -946,12 +939,12 @@ namespace AbpiMdApp
                 MaximumPadding = 0,
                 StringFormat = " ",
             };
-            var yAxis = new LinearAxis()
+            var xAxis = new LinearAxis()
             {
                 Position = AxisPosition.Bottom,
                 Minimum = 0,
                 Maximum = 10000,
-                TicklineColor = OxyColor.FromUInt32((uint)0xFFB3B2B2),
+                TicklineColor = OxyColor.FromUInt32(0xFFB3B2B2),
                 TickStyle = TickStyle.Outside,
                 MajorTickSize = 0,
                 MajorGridlineThickness = 0,
@@ -972,8 +965,8 @@ namespace AbpiMdApp
 
             // Set up again at each login and arm change: the axes of the last set-up go first.
             model.Axes.Clear();
-            model.Axes.Add(xAxis);
             model.Axes.Add(yAxis);
+            model.Axes.Add(xAxis);
 
             if (plot == this.plot1)
             {
@@ -1172,13 +1165,13 @@ namespace AbpiMdApp
                     {
                         orgFileDirectory.Create();
                     }
-                    var nevFileFullPath = System.IO.Path.Combine(orgFileDirectory.FullName, orgFileName);
-                    if (!File.Exists(nevFileFullPath))
+                    var newFileFullPath = System.IO.Path.Combine(orgFileDirectory.FullName, orgFileName);
+                    if (!File.Exists(newFileFullPath))
                     {
-                        File.Copy(orgFileFullPath, nevFileFullPath,true);
+                        File.Copy(orgFileFullPath, newFileFullPath,true);
                     }
 
-                    DocumentSampleModel.Institution.Logo = nevFileFullPath;
+                    DocumentSampleModel.Institution.Logo = newFileFullPath;
                 }
             }
             catch (Exception ex)
@@ -1207,29 +1200,27 @@ namespace AbpiMdApp
 
         private void BrowseInputFile(object sender, RoutedEventArgs e)
         {
-            var saveFileDialog = new OpenFileDialog()
+            var openFileDialog = new OpenFileDialog()
             {
                 DefaultExt = ".gdt",
                 Filter = "GDT Files (*.gdt)|*.gdt"
             };
-            if (saveFileDialog.ShowDialog() == true)
+            if (openFileDialog.ShowDialog() == true)
             {
-                var fileName = saveFileDialog.FileName;
-                GDTSettings.InputFilePath = fileName;
+                GDTSettings.InputFilePath = openFileDialog.FileName;
             }
         }
 
         private void BrowseOutputFile(object sender, RoutedEventArgs e)
         {
-            var saveFileDialog = new OpenFileDialog()
+            var openFileDialog = new OpenFileDialog()
             {
                 DefaultExt = ".gdt",
                 Filter = "GDT Files (*.gdt)|*.gdt"
             };
-            if (saveFileDialog.ShowDialog() == true)
+            if (openFileDialog.ShowDialog() == true)
             {
-                var fileName = saveFileDialog.FileName;
-                GDTSettings.OutputFilePath = fileName;
+                GDTSettings.OutputFilePath = openFileDialog.FileName;
             }
         }
 
@@ -1259,7 +1250,7 @@ namespace AbpiMdApp
             }
 
             // forces invariant formatting of measurement values in document pdf files
-            CultureInfo cdocCI = CultureInfo.InvariantCulture;
+            CultureInfo documentCulture = CultureInfo.InvariantCulture;
 
             if (!this.Model.Measurement.IsBrachialOnly)
             {
@@ -1275,25 +1266,25 @@ namespace AbpiMdApp
                 this.DocumentModel.Measurement.BracialPressure = string.Format("{0:f0}/{1:f0}", BrachialPressureSys, BrachialPressureDia);
 
                 this.DocumentModel.Measurement.HeartRate = HeartRate;
-                this.DocumentModel.Measurement.LeftABPI = this.Model.Measurement.LeftAbpi.ToString("f2", cdocCI);
-                this.DocumentModel.Measurement.RightABPI = this.Model.Measurement.RightAbpi.ToString("f2", cdocCI);
+                this.DocumentModel.Measurement.LeftABPI = this.Model.Measurement.LeftAbpi.ToString("f2", documentCulture);
+                this.DocumentModel.Measurement.RightABPI = this.Model.Measurement.RightAbpi.ToString("f2", documentCulture);
                 this.DocumentModel.Measurement.DiaPressureMeasurement = new[]
                 {
-                        this.Model.Measurement.EndBrachialPressure.DiastolicPressure.ToString("f0", cdocCI),
-                        this.Model.Measurement.EndLeftAnklePressure.DiastolicPressure.ToString("f0", cdocCI),
-                        this.Model.Measurement.EndRightAnklePressure.DiastolicPressure.ToString("f0", cdocCI)
+                        this.Model.Measurement.EndBrachialPressure.DiastolicPressure.ToString("f0", documentCulture),
+                        this.Model.Measurement.EndLeftAnklePressure.DiastolicPressure.ToString("f0", documentCulture),
+                        this.Model.Measurement.EndRightAnklePressure.DiastolicPressure.ToString("f0", documentCulture)
                     };
                 this.DocumentModel.Measurement.SysPressureMeasurement = new[]
                 {
-                        this.Model.Measurement.EndBrachialPressure.SystolicPressure.ToString("f0", cdocCI),
-                        this.Model.Measurement.EndLeftAnklePressure.SystolicPressure.ToString("f0", cdocCI),
-                        this.Model.Measurement.EndRightAnklePressure.SystolicPressure.ToString("f0", cdocCI)
+                        this.Model.Measurement.EndBrachialPressure.SystolicPressure.ToString("f0", documentCulture),
+                        this.Model.Measurement.EndLeftAnklePressure.SystolicPressure.ToString("f0", documentCulture),
+                        this.Model.Measurement.EndRightAnklePressure.SystolicPressure.ToString("f0", documentCulture)
                     };
                 this.DocumentModel.Measurement.MeanPressureMeasurement = new[]
                 {
-                        this.Model.Measurement.EndBrachialPressure.MeanPressure.ToString("f0", cdocCI),
-                        this.Model.Measurement.EndLeftAnklePressure.MeanPressure.ToString("f0", cdocCI),
-                        this.Model.Measurement.EndRightAnklePressure.MeanPressure.ToString("f0", cdocCI)
+                        this.Model.Measurement.EndBrachialPressure.MeanPressure.ToString("f0", documentCulture),
+                        this.Model.Measurement.EndLeftAnklePressure.MeanPressure.ToString("f0", documentCulture),
+                        this.Model.Measurement.EndRightAnklePressure.MeanPressure.ToString("f0", documentCulture)
                     };
                 this.DocumentModel.Measurement.Timestamp = this.Model.Measurement.MeasureStart;
 
@@ -1304,8 +1295,7 @@ namespace AbpiMdApp
                 var tFile = Path.GetTempFileName();
                 var tFile1 = Path.GetTempFileName();
                 var tFile2 = Path.GetTempFileName();
-                var maxSize = (int)Math.Max(this.plot1.ActualHeight, this.plot1.ActualWidth);
-                maxSize = 800;
+                var maxSize = 800;
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     this.plot1.SaveBitmap(tFile, maxSize, maxSize, OxyColor.FromRgb(255, 255, 255));
@@ -1333,9 +1323,9 @@ namespace AbpiMdApp
                 this.DocumentBrachialModel.Measurement.BracialPressure = string.Format("{0:f0}/{1:f0}", BrachialPressureSys, BrachialPressureDia);
                 var HeartRate = (string)new IfMeasurementErrorConverter().Convert(new object[] { this.Model.Measurement.HeartRate, this.Model.Measurement.MeasurementErrors.BrachialError }, typeof(string), "{0,3}/HeartRate", System.Globalization.CultureInfo.CurrentCulture);
                 this.DocumentBrachialModel.Measurement.HeartRate = HeartRate;
-                this.DocumentBrachialModel.Measurement.DiaPressureMeasurement = this.Model.Measurement.EndBrachialPressure.DiastolicPressure.ToString("f0", cdocCI);
-                this.DocumentBrachialModel.Measurement.SysPressureMeasurement = this.Model.Measurement.EndBrachialPressure.SystolicPressure.ToString("f0", cdocCI);
-                this.DocumentBrachialModel.Measurement.MeanPressureMeasurement = this.Model.Measurement.EndBrachialPressure.MeanPressure.ToString("f0", cdocCI);
+                this.DocumentBrachialModel.Measurement.DiaPressureMeasurement = this.Model.Measurement.EndBrachialPressure.DiastolicPressure.ToString("f0", documentCulture);
+                this.DocumentBrachialModel.Measurement.SysPressureMeasurement = this.Model.Measurement.EndBrachialPressure.SystolicPressure.ToString("f0", documentCulture);
+                this.DocumentBrachialModel.Measurement.MeanPressureMeasurement = this.Model.Measurement.EndBrachialPressure.MeanPressure.ToString("f0", documentCulture);
                 this.DocumentBrachialModel.Measurement.Timestamp = this.Model.Measurement.MeasureStart;
 
                 this.DocumentBrachialModel.Measurement.DisplayNoCharts = this.Model.Measurement.DisplayNoCharts;
@@ -1343,7 +1333,6 @@ namespace AbpiMdApp
                 this.DocumentBrachialModel.Measurement.SPAMP = Model.Measurement.SPAMP;
                 //Image charts
                 var tFile = Path.GetTempFileName();
-                var maxSize = (int)Math.Max(this.plotBrachial.ActualHeight, this.plotBrachial.ActualWidth);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     this.plotBrachial.SaveBitmap(tFile, 800, 800, OxyColor.FromRgb(255, 255, 255));
@@ -1376,13 +1365,13 @@ namespace AbpiMdApp
                     {
                         orgFileDirectory.Create();
                     }
-                    var nevFileFullPath = System.IO.Path.Combine(orgFileDirectory.FullName, orgFileName);
-                    if (!File.Exists(nevFileFullPath))
+                    var newFileFullPath = System.IO.Path.Combine(orgFileDirectory.FullName, orgFileName);
+                    if (!File.Exists(newFileFullPath))
                     {
-                        File.Copy(orgFileFullPath, nevFileFullPath, true);
+                        File.Copy(orgFileFullPath, newFileFullPath, true);
                     }
 
-                    DocumentSampleModel.Institution.Logo = nevFileFullPath;
+                    DocumentSampleModel.Institution.Logo = newFileFullPath;
                 }
             }
             catch (Exception ex)
@@ -1511,7 +1500,7 @@ namespace AbpiMdApp
             popUpWindow.ResizeMode = ResizeMode.NoResize;
             popUpWindow.WindowStyle = WindowStyle.None;
             popUpWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            popUpWindow.Content = new PopUpDeleteMeasurement(measurementData, (MeasurementData)((ContentControl)sender).DataContext);
+            popUpWindow.Content = new PopUpDeleteMeasurement(measurementData, measurementData);
             ShowBackground = true;
             popUpWindow.ShowDialog();
         }
@@ -1946,19 +1935,17 @@ namespace AbpiMdApp
         {
             this.ReportUserInterfaceViewModel.ReportId = this.ReportUserInterfaceViewModel.ReportId ?? Guid.NewGuid();
 
-            var id = this.ReportUserInterfaceViewModel.ReportId;
-
             this.ReportUserInterfaceViewModel.CreatedAt = this.ReportUserInterfaceViewModel.CreatedAt ?? DateTime.Now;
             this.ReportUserInterfaceViewModel.HasBeenSaved = true;
             DataSerializer.SaveObject(this.ReportUserInterfaceViewModel, this.ReportUserInterfaceViewModel.ReportId, LoginSettings.UserName);
 
-            ProblematicColumn.Width = new GridLength(1, GridUnitType.Auto);
+            ReportsArchiveColumn.Width = new GridLength(1, GridUnitType.Auto);
             if (!this.ReportsArchive.List.Any(f => f.ReportId == this.ReportUserInterfaceViewModel.ReportId))
             {
                 this.ReportsArchive.List.Insert(0, this.ReportUserInterfaceViewModel);
             }
 
-            switch ((int)this.ReportUserInterfaceViewModel.ReportType.Value)
+            switch (this.ReportUserInterfaceViewModel.ReportType.Value)
             {
                 case 0:
                     this.StandardReport.Print();
@@ -1980,26 +1967,24 @@ namespace AbpiMdApp
         {
             this.ReportUserInterfaceViewModel.ReportId = this.ReportUserInterfaceViewModel.ReportId ?? Guid.NewGuid();
 
-            var id = this.ReportUserInterfaceViewModel.ReportId;
-
             this.ReportUserInterfaceViewModel.CreatedAt = this.ReportUserInterfaceViewModel.CreatedAt ?? DateTime.Now;
             this.ReportUserInterfaceViewModel.HasBeenSaved = true;
             DataSerializer.SaveObject(this.ReportUserInterfaceViewModel, this.ReportUserInterfaceViewModel.ReportId, LoginSettings.UserName);
 
-            ProblematicColumn.Width = new GridLength(1, GridUnitType.Auto);
+            ReportsArchiveColumn.Width = new GridLength(1, GridUnitType.Auto);
             if (!this.ReportsArchive.List.Any(f => f.ReportId == this.ReportUserInterfaceViewModel.ReportId))
             {
                 this.ReportsArchive.List.Insert(0, this.ReportUserInterfaceViewModel);
             }
 
-            switch ((int)this.ReportUserInterfaceViewModel.ReportType.Value)
+            switch (this.ReportUserInterfaceViewModel.ReportType.Value)
             {
                 case 0:
                     this.StandardReport.PrintToPDF("", Model.Measurement?.ReportFileName);
                     break;
                 case 1:
-                    int width = 728;
-                    double height = 1104;
+                    int width = PrintoutFormBase.PageWidth;
+                    double height = PrintoutFormBase.PageHeight;
                     var dialog = new SaveFileDialog()
                     {
                         CheckPathExists = true,
@@ -2095,23 +2080,22 @@ namespace AbpiMdApp
             PrintoutFormViewModel = new PrintoutFormViewModel(ReportUserInterfaceViewModel, DocumentModel.Institution, ReportUserInterfaceViewModel?.ReportId);
             AdvancedReport_Page1.Model = PrintoutFormViewModel;
             AdvancedReport_Page2.Model = PrintoutFormViewModel;
-            ProblematicColumn.Width = new GridLength(1, GridUnitType.Auto);
+            ReportsArchiveColumn.Width = new GridLength(1, GridUnitType.Auto);
         }
 
 
         private void DeleteReportEntry_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            var measurementViewModelAsString = (sender as ContentControl).Tag;
-            var measurementViewModelAsObject = ((ContentControl)sender).DataContext;
-            if (measurementViewModelAsObject.GetType() != typeof(ReportMetadataViewModel)) return;
-            var measurementData = (ReportMetadataViewModel)measurementViewModelAsObject;
+            var reportViewModelAsObject = ((ContentControl)sender).DataContext;
+            if (reportViewModelAsObject.GetType() != typeof(ReportMetadataViewModel)) return;
+            var report = (ReportMetadataViewModel)reportViewModelAsObject;
             var popUpWindow = new Window();
             popUpWindow.Width = 393;
             popUpWindow.Height = 400;
             popUpWindow.ResizeMode = ResizeMode.NoResize;
             popUpWindow.WindowStyle = WindowStyle.None;
             popUpWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            popUpWindow.Content = new PopUpDeleterReport(measurementData, (ReportMetadataViewModel)((ContentControl)sender).DataContext, LoginSettings.UserName);
+            popUpWindow.Content = new PopUpDeleterReport(report, report, LoginSettings.UserName);
             ShowBackground = true;
             popUpWindow.ShowDialog();
         }

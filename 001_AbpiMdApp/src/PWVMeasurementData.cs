@@ -72,16 +72,16 @@ namespace AbpiMdApp
                 if (Synchronized)
                 {
                     // Synchronized records use every stored sample as is, with no window offsets.
-                    if (fileredPoints == null || fileredPoints?.Count == 0)
+                    if (filteredPoints == null || filteredPoints?.Count == 0)
                     {
-                        fileredPoints = MeasurementPoints.ToList();
-                        return fileredPoints;
+                        filteredPoints = MeasurementPoints.ToList();
+                        return filteredPoints;
                     }
                 }
 
                 // A Synchronized record with points already cached also reaches this test, finds
                 // it false and returns the cache.
-                if (fileredPoints == null || (fileredPoints?.Count ?? 0) == 0)
+                if (filteredPoints == null || (filteredPoints?.Count ?? 0) == 0)
                 {
                     // Same window as USMeasurementData. Example: start 500, end 2500 skips 800 and
                     // takes up to 1900, i.e. samples 800 to 2699. If end - start is 100 or less
@@ -106,9 +106,9 @@ namespace AbpiMdApp
                         });
                     }
 
-                    fileredPoints = newPoints;
+                    filteredPoints = newPoints;
                 }
-                return fileredPoints;
+                return filteredPoints;
             }
             // The assigned value is ignored. Unlike the getter, the Synchronized shortcut applies
             // only to a null cache; an empty cache falls through to the window rebuild. Both paths
@@ -117,9 +117,9 @@ namespace AbpiMdApp
             {
                 if (Synchronized)
                 {
-                    if (fileredPoints == null)
+                    if (filteredPoints == null)
                     {
-                        fileredPoints = MeasurementPoints.ToList();
+                        filteredPoints = MeasurementPoints.ToList();
                         NotifyPropertyChanged("CanCalculatePWV");
                         return;
                     }
@@ -142,7 +142,7 @@ namespace AbpiMdApp
                     });
                 }
 
-                fileredPoints = newPoints;
+                filteredPoints = newPoints;
                 NotifyPropertyChanged("CanCalculatePWV");
             }
         }
@@ -540,7 +540,7 @@ namespace AbpiMdApp
         /// <summary>
         /// Null or empty means not built; see FilteredPoints.
         /// </summary>
-        private List<MeasurementSample>? fileredPoints;
+        private List<MeasurementSample>? filteredPoints;
 
         private string description;
         private string physician;

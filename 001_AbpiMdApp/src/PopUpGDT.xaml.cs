@@ -14,17 +14,17 @@ public partial class PopUpGDT : Window
 
         // The tray icon is the only way back once minimizing has hidden the window; double-click
         // shows it again.
-        var ni = new System.Windows.Forms.NotifyIcon();
+        var notifyIcon = new System.Windows.Forms.NotifyIcon();
         var handle = Properties.Resources.GARRIDOR.Handle;
-        ni.Icon = System.Drawing.Icon.FromHandle(handle);
-        ni.Visible = true;
-        ni.DoubleClick += delegate
+        notifyIcon.Icon = System.Drawing.Icon.FromHandle(handle);
+        notifyIcon.Visible = true;
+        notifyIcon.DoubleClick += delegate
         {
             Show();
             WindowState = WindowState.Normal;
         };
         // The icon leaves the tray with the window.
-        Closed += delegate { ni.Dispose(); };
+        Closed += delegate { notifyIcon.Dispose(); };
     }
 
     protected override void OnStateChanged(EventArgs e)

@@ -15,14 +15,14 @@ namespace AbpiMdApp.Connectivity
         public static byte[] Crc32Stm32(byte[] data)
         {
             // No bit reflection and no final XOR are applied, only the 0xFFFFFFFF start value.
-            uint Crc = 0xFFFFFFFF;
+            uint crc = 0xFFFFFFFF;
             var len = data.Length;
             int i = 0;
             for (; i + 4 <= len; i += 4)
             {
                 // Each 4-byte group is read little-endian, so bytes 01 02 03 04 form the word
                 // 0x04030201.
-                Crc = Crc32Slow(Crc, ((uint)data[i + 3] << 24) + ((uint)data[i + 2] << 16) + ((uint)data[i + 1] << 8) + ((uint)data[i]));
+                crc = Crc32Slow(crc, ((uint)data[i + 3] << 24) + ((uint)data[i + 2] << 16) + ((uint)data[i + 1] << 8) + ((uint)data[i]));
             }
 
             // shift the remaining bytes in
@@ -30,11 +30,11 @@ namespace AbpiMdApp.Connectivity
             {
                 // The 1 to 3 trailing bytes go in one at a time, top bit first. A 6-byte input
                 // gives one word, then bytes 4 and 5.
-                Crc = Crc32Byte(Crc, data[i]);
+                crc = Crc32Byte(crc, data[i]);
             }
 
             // The result is in machine byte order, which is little-endian on x86.
-            return BitConverter.GetBytes(Crc);
+            return BitConverter.GetBytes(crc);
         }
 
         public static uint Crc32Slow(uint crc, uint data)
@@ -43,7 +43,7 @@ namespace AbpiMdApp.Connectivity
 
             for (int i = 0; i < 32; i++)
             {
-                if ((crc & (uint)0x80000000) != 0)
+                if ((crc & 0x80000000) != 0)
                     crc = ((crc << 1) & 0xFFFFFFFF) ^ 0x04C11DB7; // Polynomial used in STM32
                 else
                     crc = ((crc << 1) & 0xFFFFFFFF);
@@ -67,7 +67,7 @@ namespace AbpiMdApp.Connectivity
 
             for (int i = 0; i < 8; i++)
             {
-                if ((crc & (uint)0x80000000) != 0)
+                if ((crc & 0x80000000) != 0)
                     crc = ((crc << 1) & 0xFFFFFFFF) ^ 0x04C11DB7; // Polynomial used in STM32
                 else
                     crc = ((crc << 1) & 0xFFFFFFFF);

@@ -13,7 +13,7 @@ namespace AbpiMdApp.Connectivity
         private List<byte> _packageBuffer;
         private List<byte> _receivedMeasurementBytes;
         private System.Windows.Threading.DispatcherTimer _measurementBytesTimer;
-        private int _itemsAdddedToMeasurementBytesCollection;
+        private int _itemsAddedToMeasurementBytesCollection;
 
         private bool _startWritingMeasurementBytes;
 
@@ -21,10 +21,10 @@ namespace AbpiMdApp.Connectivity
 
         internal int ItemsAddedToMeasurementBytesCollection
         {
-            get { return _itemsAdddedToMeasurementBytesCollection; }
+            get { return _itemsAddedToMeasurementBytesCollection; }
             set
             {
-                _itemsAdddedToMeasurementBytesCollection = value;
+                _itemsAddedToMeasurementBytesCollection = value;
 
                 // Each chunk restarts the one-second countdown, so the tick fires only after the
                 // device has sent nothing for a full second.

@@ -49,22 +49,22 @@ namespace AbpiMdApp.Converters
                 List<MeasurementErrors> rightErrors = ErrorData.ErrorNumberToErrorList(rightError);
 
                 if (leftErrors.Any(x => x == MeasurementErrors.HeartRateError) || rightErrors.Any(x => x == MeasurementErrors.HeartRateError))
-                    errorString = ErrorData.ErrorNumberToErrorString(8);
+                    errorString = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.HeartRateError);
 
                 // Only one message is shown. The first matching check in this chain wins,
                 // whichever side reported it.
                 else if (leftErrors.Any(x => x == MeasurementErrors.AnomalyDetected) || rightErrors.Any(x => x == MeasurementErrors.AnomalyDetected))
-                    errorString = ErrorData.ErrorNumberToErrorString(2);
+                    errorString = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.AnomalyDetected);
                 else if (leftErrors.Any(x => x == MeasurementErrors.NoOscillations) || rightErrors.Any(x => x == MeasurementErrors.NoOscillations))
-                    errorString = ErrorData.ErrorNumberToErrorString(1);
+                    errorString = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.NoOscillations);
                 else if (leftErrors.Any(x => x == MeasurementErrors.Underinflated) || rightErrors.Any(x => x == MeasurementErrors.Underinflated))
-                    errorString = ErrorData.ErrorNumberToErrorString(4);
+                    errorString = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.Underinflated);
                 else if (leftErrors.Any(x => x == MeasurementErrors.SpikeDetected) || rightErrors.Any(x => x == MeasurementErrors.SpikeDetected))
-                    errorString = ErrorData.ErrorNumberToErrorString(1024);
+                    errorString = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.SpikeDetected);
                 else if (leftErrors.Any(x => x == MeasurementErrors.AbpiIndexError) || rightErrors.Any(x => x == MeasurementErrors.AbpiIndexError))
-                    errorString = ErrorData.ErrorNumberToErrorString(16);
+                    errorString = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.AbpiIndexError);
                 else if (leftErrors.Any(x => x == MeasurementErrors.SystolicPressureError) || rightErrors.Any(x => x == MeasurementErrors.SystolicPressureError))
-                    errorString = ErrorData.ErrorNumberToErrorString(128);
+                    errorString = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.SystolicPressureError);
                 else
                     return string.Format(template, values[0]);
 

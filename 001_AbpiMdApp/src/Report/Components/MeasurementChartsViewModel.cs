@@ -103,7 +103,7 @@ namespace AbpiMdApp.Report.Components
 
 			ChosenArm = IsLeftArm ? Strings.LeftArm2 : Strings.RightArm2;
 
-			Measurement = new ReportMeasurementData((MeasurementData)data);
+			Measurement = new ReportMeasurementData(data);
 			HasOscilationGraphs = true;
 
 			ArmSystolicPressure = GetValueString(Measurement.MeasurementErrors.BrachialError, ValueType.Systolic, Measurement.EndBrachialPressure.SystolicPressure);
@@ -160,14 +160,13 @@ namespace AbpiMdApp.Report.Components
         RightLegOscilations = new PointCollection(p3.Select((e, i) => new Point(i, e)));
 			}
 
-			// This holds the index of the highest arm point, not a pressure. For an empty series
-			// IndexOf returns −1, which selects the leading-window branch below.
-			var MaxDeflationPressure = (double)ArmOscilations.IndexOf(ArmOscilations.OrderByDescending(e => e.Y).FirstOrDefault());
+			// For an empty series IndexOf returns −1, which selects the leading-window branch below.
+			var maxOscillationIndex = ArmOscilations.IndexOf(ArmOscilations.OrderByDescending(e => e.Y).FirstOrDefault());
 
 			// The span is peak-to-peak, and 0 for an empty series.
 			var armOscillationChartHeight = ArmOscilations.Any() ? (ArmOscilations.Max(p => p.Y)- ArmOscilations.Min(p => p.Y)) : 0;
 			var leftLegOscillationChartHeight = LeftLegOscilations.Any() ? LeftLegOscilations.Max(p => p.Y)- LeftLegOscilations.Min(p => p.Y) : 0;
-			var RightLegOscillationChartHeight = RightLegOscilations.Any() ? RightLegOscilations.Max(p => p.Y) - RightLegOscilations.Min(p => p.Y) : 0;
+			var rightLegOscillationChartHeight = RightLegOscilations.Any() ? RightLegOscilations.Max(p => p.Y) - RightLegOscilations.Min(p => p.Y) : 0;
 
 			armChartOrigin = "0.5 0.5";
 			leftLegChartOrigin = "0.5 0.5";
@@ -176,13 +175,13 @@ namespace AbpiMdApp.Report.Components
 			// The starting value of 1.0 is replaced by the largest of the three spans, which is
 			// then capped at 1000; when every span is 0 it is 1.0 again, so no height is NaN.
 			var maxHeight = 1.0;
-			if (leftLegOscillationChartHeight > RightLegOscillationChartHeight)
+			if (leftLegOscillationChartHeight > rightLegOscillationChartHeight)
 			{
 				maxHeight = armOscillationChartHeight > leftLegOscillationChartHeight ? armOscillationChartHeight : leftLegOscillationChartHeight;
 			}
 			else
 			{
-				maxHeight = armOscillationChartHeight > RightLegOscillationChartHeight ? armOscillationChartHeight : RightLegOscillationChartHeight;
+				maxHeight = armOscillationChartHeight > rightLegOscillationChartHeight ? armOscillationChartHeight : rightLegOscillationChartHeight;
 			}
 
 			if(maxHeight > 1000)
@@ -215,7 +214,7 @@ namespace AbpiMdApp.Report.Components
 			// spans of 500, 250 and 200, the heights are 80, 40 and 32.
 			armChartHeight = (armOscillationChartHeight / maxHeight) * 80;
 			leftLegChartHeight = (leftLegOscillationChartHeight / maxHeight) * 80;
-			rightLegChartHeight = (RightLegOscillationChartHeight / maxHeight) * 80;
+			rightLegChartHeight = (rightLegOscillationChartHeight / maxHeight) * 80;
 
 			armWaveformChartOrigin = string.Empty;
 			leftLegWaveformChartOrigin = string.Empty;
@@ -224,11 +223,11 @@ namespace AbpiMdApp.Report.Components
 			// The window is 1200 points centred on the arm peak. A peak at index 2000 gives points
 			// 1400 to 2599. A peak below 600 uses the first 1200 points, and near the end of the
 			// series fewer than 1200 remain.
-			if (MaxDeflationPressure >= 600)
+			if (maxOscillationIndex >= 600)
 			{
-				ArmWaveforms = new PointCollection(ArmOscilations.Skip((int)MaxDeflationPressure - 600).Take(1200));
-				LeftLegWaveforms = new PointCollection(LeftLegOscilations.Skip((int)MaxDeflationPressure - 600).Take(1200));
-				RightLegWaveforms = new PointCollection(RightLegOscilations.Skip((int)MaxDeflationPressure - 600).Take(1200));
+				ArmWaveforms = new PointCollection(ArmOscilations.Skip(maxOscillationIndex - 600).Take(1200));
+				LeftLegWaveforms = new PointCollection(LeftLegOscilations.Skip(maxOscillationIndex - 600).Take(1200));
+				RightLegWaveforms = new PointCollection(RightLegOscilations.Skip(maxOscillationIndex - 600).Take(1200));
 			}
 			else
 			{
@@ -249,7 +248,7 @@ namespace AbpiMdApp.Report.Components
 			}
 			if (RightLegWaveforms.Any())
 			{
-				RightLegOscillationChartHeight = RightLegWaveforms.Max(p => p.Y) - RightLegWaveforms.Min(p => p.Y);
+				rightLegOscillationChartHeight = RightLegWaveforms.Max(p => p.Y) - RightLegWaveforms.Min(p => p.Y);
 			}
 
 			armWaveformChartOrigin = "0.5 0.5";
@@ -259,13 +258,13 @@ namespace AbpiMdApp.Report.Components
 			// This applies the same normalisation to the waveform windows, without the 0.6
 			// reduction.
 			maxHeight = 1.0;
-			if (leftLegOscillationChartHeight > RightLegOscillationChartHeight)
+			if (leftLegOscillationChartHeight > rightLegOscillationChartHeight)
 			{
 				maxHeight = armOscillationChartHeight > leftLegOscillationChartHeight ? armOscillationChartHeight : leftLegOscillationChartHeight;
 			}
 			else
 			{
-				maxHeight = armOscillationChartHeight > RightLegOscillationChartHeight ? armOscillationChartHeight : RightLegOscillationChartHeight;
+				maxHeight = armOscillationChartHeight > rightLegOscillationChartHeight ? armOscillationChartHeight : rightLegOscillationChartHeight;
 			}
 
 			if (maxHeight > 1000)
@@ -279,7 +278,7 @@ namespace AbpiMdApp.Report.Components
 
 			armWaveformChartHeight = (armOscillationChartHeight / maxHeight) * 80;
 			leftLegWaveformChartHeight = (leftLegOscillationChartHeight / maxHeight) * 80;
-			rightLegWaveformChartHeight = (RightLegOscillationChartHeight / maxHeight) * 80;
+			rightLegWaveformChartHeight = (rightLegOscillationChartHeight / maxHeight) * 80;
 		}
 
 		/// <summary>
@@ -321,19 +320,19 @@ namespace AbpiMdApp.Report.Components
 			// over the per-value errors.
 			if (Errors.Any(x => x == MeasurementErrors.AnomalyDetected))
 			{
-				error = ErrorData.ErrorNumberToErrorString(2);
+				error = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.AnomalyDetected);
 			}
 			else if (Errors.Any(x => x == MeasurementErrors.NoOscillations))
 			{
-				error = ErrorData.ErrorNumberToErrorString(1);
+				error = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.NoOscillations);
 			}
 			else if (Errors.Any(x => x == MeasurementErrors.Underinflated))
 			{
-				error = ErrorData.ErrorNumberToErrorString(4);
+				error = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.Underinflated);
 			}
 			else if (Errors.Any(x => x == MeasurementErrors.SpikeDetected))
 			{
-				error = ErrorData.ErrorNumberToErrorString(1024);
+				error = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.SpikeDetected);
 			}
 			else
 			{
@@ -344,7 +343,7 @@ namespace AbpiMdApp.Report.Components
 				case ValueType.Systolic:
 					if (Errors.Any(x => x == MeasurementErrors.SystolicPressureError))
 					{
-						error = ErrorData.ErrorNumberToErrorString(128);
+						error = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.SystolicPressureError);
 					}
 					else
 					{
@@ -354,7 +353,7 @@ namespace AbpiMdApp.Report.Components
 				case ValueType.Diastolic:
 					if (Errors.Any(x => x == MeasurementErrors.DiastolicPressureError))
 					{
-						error = ErrorData.ErrorNumberToErrorString(256);
+						error = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.DiastolicPressureError);
 					}
 					else
 					{
@@ -364,7 +363,7 @@ namespace AbpiMdApp.Report.Components
 				case ValueType.Mean:
 					if (Errors.Any(x => x == MeasurementErrors.MeanPressureError))
 					{
-						error = ErrorData.ErrorNumberToErrorString(512);
+						error = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.MeanPressureError);
 					}
 					else
 					{
@@ -374,7 +373,7 @@ namespace AbpiMdApp.Report.Components
 				case ValueType.Heartrate:
 					if (Errors.Any(x => x == MeasurementErrors.HeartRateError))
 					{
-						error = ErrorData.ErrorNumberToErrorString(8);
+						error = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.HeartRateError);
 					}
 					else
 					{

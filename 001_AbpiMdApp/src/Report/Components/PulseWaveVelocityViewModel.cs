@@ -64,8 +64,8 @@ namespace AbpiMdApp.Report.Components
 			get
 			{
 				var age = string.Empty;
-				var hasBraveryCode = string.Empty;
-				var hasMaritalStatus = string.Empty;
+				var secondMissingItem = string.Empty;
+				var thirdMissingItem = string.Empty;
 				var message = "";
 				// A missing patient or a missing birth date counts as missing age; otherwise the
 				// message stays empty.
@@ -75,7 +75,7 @@ namespace AbpiMdApp.Report.Components
 				}
 				if (!string.IsNullOrWhiteSpace(age))
 				{
-					message = "*" + string.Format(Localization.Reports.Get("PatientsMetadataNotAccountedFor"), age, hasBraveryCode, hasMaritalStatus);
+					message = "*" + string.Format(Localization.Reports.Get("PatientsMetadataNotAccountedFor"), age, secondMissingItem, thirdMissingItem);
 				}
 				return message;
 			}

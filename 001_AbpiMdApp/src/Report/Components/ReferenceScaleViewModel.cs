@@ -11,9 +11,9 @@ namespace AbpiMdApp.Report.Components
 		/// <summary>
 		/// A null measurement or error set counts as no error with value 0, so the value is hidden.
 		/// </summary>
-		public bool ShowRightABIValue { get => ShowABIValue((int)(Measurement?.MeasurementErrors?.BrachialError  ?? 0), (int)(Measurement?.MeasurementErrors?.RightAnkleError ?? 0), Measurement?.RightAbpi ?? 0);  }
-		public bool ShowLeftABIValue { get => ShowABIValue((int)(Measurement?.MeasurementErrors?.BrachialError  ?? 0), (int)(Measurement?.MeasurementErrors?.LeftAnkleError  ?? 0), Measurement?.LeftAbpi ?? 0);  }
-		public string RightABI { get => GetABIValueString((int)(Measurement?.MeasurementErrors?.BrachialError  ?? 0), (int)(Measurement?.MeasurementErrors?.RightAnkleError ?? 0), Measurement?.RightAbpi ?? 0, "{0:F2}");  }
+		public bool ShowRightABIValue { get => ShowABIValue(Measurement?.MeasurementErrors?.BrachialError ?? 0, Measurement?.MeasurementErrors?.RightAnkleError ?? 0, Measurement?.RightAbpi ?? 0);  }
+		public bool ShowLeftABIValue { get => ShowABIValue(Measurement?.MeasurementErrors?.BrachialError ?? 0, Measurement?.MeasurementErrors?.LeftAnkleError ?? 0, Measurement?.LeftAbpi ?? 0);  }
+		public string RightABI { get => GetABIValueString(Measurement?.MeasurementErrors?.BrachialError ?? 0, Measurement?.MeasurementErrors?.RightAnkleError ?? 0, Measurement?.RightAbpi ?? 0, "{0:F2}");  }
 
 		private double rightABISliderValue = 0.6;
 		public double RightABISliderValue
@@ -44,7 +44,7 @@ namespace AbpiMdApp.Report.Components
 				NotifyPropertyChanged("LeftABISliderValue");
 			}
 		}
-		public string LeftABI { get => GetABIValueString((int)(Measurement?.MeasurementErrors?.BrachialError ?? 0), (int)(Measurement?.MeasurementErrors?.LeftAnkleError ?? 0), Measurement?.LeftAbpi ?? 0, "{0:F2}");  }
+		public string LeftABI { get => GetABIValueString(Measurement?.MeasurementErrors?.BrachialError ?? 0, Measurement?.MeasurementErrors?.LeftAnkleError ?? 0, Measurement?.LeftAbpi ?? 0, "{0:F2}");  }
 
 		private MeasurementData Measurement { get; set; }
 
@@ -65,11 +65,11 @@ namespace AbpiMdApp.Report.Components
 			var showValue = true;
 			if (brachialError == 0 && ankleError == 0)
 			{
-				float f_value;
-				var result = float.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out f_value);
+				float parsedValue;
+				var result = float.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out parsedValue);
 				if (result)
 				{
-					if (f_value == 0)
+					if (parsedValue == 0)
 					{
 						showValue = false;
 					}
@@ -88,20 +88,17 @@ namespace AbpiMdApp.Report.Components
 
 		private string GetABIValueString(int brachialError, int ankleError, double value, string formatString = "{0:F2}")
 		{
-			int bE = brachialError;
-			int aE = ankleError;
-
 			var errorMessagesString = string.Empty;
 
 			// With both codes clear, a zero or unparseable value shows N/A, otherwise the value
 			// with two decimals, e.g. 0.953 gives 0.95.
-			if (bE == (int)MeasurementErrors.None && aE == (int)MeasurementErrors.None)
+			if (brachialError == (int)MeasurementErrors.None && ankleError == (int)MeasurementErrors.None)
 			{
-				float f_value;
-				var result = float.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out f_value);
+				float parsedValue;
+				var result = float.TryParse(value.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out parsedValue);
 				if (result)
 				{
-					if (f_value == 0)
+					if (parsedValue == 0)
 					{
 						return "N/A";
 					}
@@ -116,8 +113,8 @@ namespace AbpiMdApp.Report.Components
 				}				
 			}
 
-			List<MeasurementErrors> listBrachialErrors = ErrorData.ErrorNumberToErrorList(bE);
-			List<MeasurementErrors> listAnkleErrors = ErrorData.ErrorNumberToErrorList(aE);
+			List<MeasurementErrors> listBrachialErrors = ErrorData.ErrorNumberToErrorList(brachialError);
+			List<MeasurementErrors> listAnkleErrors = ErrorData.ErrorNumberToErrorList(ankleError);
 
 			// The heart-rate message is kept only if none of the errors below match; any match
 			// replaces it.

@@ -50,9 +50,9 @@ namespace AbpiMdApp.Report.Interfaces
 
             // The free-text "Other" entry is always appended last, after the standard symptoms,
             // and starts with no locations set.
-            var symptomVMW = new ReportSymptomViewModel(new Symptom()) { IsUndefined = true, Name = "Other" };
-            symptomVMW.PropertyChanged += (s, e) => { NotifyPropertyChanged(s, e); };
-            List.Add(symptomVMW);
+            var otherSymptomVM = new ReportSymptomViewModel(new Symptom()) { IsUndefined = true, Name = "Other" };
+            otherSymptomVM.PropertyChanged += (s, e) => { NotifyPropertyChanged(s, e); };
+            List.Add(otherSymptomVM);
         }
 
         /// <summary>

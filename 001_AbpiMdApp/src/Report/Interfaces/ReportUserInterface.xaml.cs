@@ -108,7 +108,7 @@ namespace AbpiMdApp.Report.Interfaces
 
             // Explicit cast: throws if the dominant-arm measurement is not a
             // ReportMeasurementData.
-            ReportMeasurementData data = (ReportMeasurementData)Model.DominantArmMeasurement;
+            ReportMeasurementData data = Model.DominantArmMeasurement;
             
 
             // The measurement carries its own patient copy. It is refreshed from the report and

@@ -13,7 +13,7 @@ namespace AbpiMdApp.Report.Models
 		public static readonly string HeartDisease = "RF_HeartDisease";
 		public static readonly string Diabetes = "RF_Diabetes";
 		public static readonly string IncreasedBodyweight = "RF_IncreasedBodyweight";
-		public static readonly string PreviosuCVDorCAD = "RF_PreviousCVDorCAD";
+		public static readonly string PreviousCVDorCAD = "RF_PreviousCVDorCAD";
 		public static readonly string HighBloodPressure = "RF_HighBloodPressure";
 		public static readonly string PreviousCVEvent = "RF_PreviousCVEvent";
 		public static readonly string Above65 = "RF_AgeAbove65";

@@ -13,7 +13,7 @@ namespace AbpiMdApp.Report.Models
 		public static readonly string RestPain = "Symptom_RestPain";
 		public static readonly string Numbness = "Symptom_Numbness";
 		public static readonly string Ulceration = "Symptom_Ulceration";
-		public static readonly string Gangerene = "Symptom_Gangrene";
+		public static readonly string Gangrene = "Symptom_Gangrene";
 	}
 
 	public class SymptomsModel
@@ -29,7 +29,7 @@ namespace AbpiMdApp.Report.Models
 				return new List<string>
 				{
 					Symptoms.IntermittentCloudication,
-					Symptoms.Gangerene,
+					Symptoms.Gangrene,
 					Symptoms.Numbness,
 					Symptoms.RestPain,
 					Symptoms.Ulceration
