@@ -33,9 +33,9 @@ namespace TALBEZA
 			if (data.Count() < 2)
 				throw new Exception("The count must be greater than 2 to diff.");
 
-			List<double> Final = data.ToList();
+			List<double> list = data.ToList();
 
-			return Final.Select((e,i)=> i==0 ? 0.0d : e - Final[i-1]);
+			return list.Select((e,i)=> i==0 ? 0.0d : e - list[i-1]);
 		}
 
 		public static IEnumerable<double> CheckGreaterThan(this IEnumerable<double> data, IEnumerable<double> filterArray)
@@ -75,19 +75,19 @@ namespace TALBEZA
 			if(source == null)
 				throw new Exception ("The enumerable cannot be null.");
 
-			int Count = source.Count();
+			int count = source.Count();
 
-			if(Count < 2)
+			if(count < 2)
 				throw new Exception("The count must be greater than 2 to get median.");
 
 			source = source.OrderBy(n => n);
 
-			var middleIndex = Count / 2;
+			var middleIndex = count / 2;
 
-			if(Count % 2 == 0)
-				return ((double)Convert.ToDouble(source.ElementAt(middleIndex-1)) + (double) Convert.ToDouble(source.ElementAt(middleIndex))) / 2.0;
+			if(count % 2 == 0)
+				return (Convert.ToDouble(source.ElementAt(middleIndex-1)) + Convert.ToDouble(source.ElementAt(middleIndex))) / 2.0;
 			else
-				return (double) Convert.ToDouble(source.ElementAt(middleIndex));
+				return Convert.ToDouble(source.ElementAt(middleIndex));
 		}
 	}
 
@@ -198,7 +198,7 @@ namespace TALBEZA
 
 				// Takes the upstroke from the foot up to the following peak; Take ignores any part
 				// that runs past the end of the data.
-				var firstRange = data.Skip((int)ResultR.Minimums[k].Index).Take(iRange).ToList();
+				var firstRange = data.Skip(ResultR.Minimums[k].Index).Take(iRange).ToList();
 
 				// Diff puts 0 at position 0 and needs at least two samples, so an upstroke shorter
 				// than two samples throws.
@@ -212,7 +212,7 @@ namespace TALBEZA
 
 				// Intercept of the tangent at the steepest point, written as y = maxDiff * x + fa;
 				// with slope 2 through (50, 10), fa = 10 - 100 = -90.
-				var fa = 1.0 * VMin - maxDiff * minIndex;
+				var fa = VMin - maxDiff * minIndex;
 
 				// Where the tangent reaches AtY; with AtY = 0 and the numbers above, X = 45. A
 				// zero slope divides by zero.
@@ -251,7 +251,7 @@ namespace TALBEZA
 
 				var iRange = (First ? ResultR.Maximums.ElementAt(k+1).Index :ResultR.Maximums.ElementAt(k).Index) - ResultR.Minimums.ElementAt(k).Index; 
 
-				var firstRange = data.Skip((int)ResultR.Minimums[k].Index).Take(iRange).ToList();
+				var firstRange = data.Skip(ResultR.Minimums[k].Index).Take(iRange).ToList();
 
 				var Diffs = firstRange.Diff().ToList();
 
@@ -265,7 +265,7 @@ namespace TALBEZA
 				// minimum rather than at a fixed level, giving an intersecting-tangent foot.
 				var vi = data.ElementAt(ResultR.Minimums[k].Index);
 
-				var fa = 1.0 * VMin - maxDiff * minIndex;
+				var fa = VMin - maxDiff * minIndex;
 
 				var X = (vi - fa) / maxDiff;
 
@@ -283,7 +283,7 @@ namespace TALBEZA
 		/// <param name="Arm">Upper limb data.</param>
 		/// <param name="LeftLeg">Left Lower limb data.</param>
 		/// <param name="RightLeg">Right Lower limb data.</param>
-		/// <returns>The GARRIDOR-PWV.MedianResults.</returns>
+		/// <returns>The MedianResults.</returns>
 		public static MedianResults GetMinMedianDelays(double[] Arm, double[] LeftLeg, double[] RightLeg)
 		{
 			var RawArmCrossing = ExtrapolateDiffsAtLocalMin(Arm);
@@ -415,17 +415,17 @@ namespace TALBEZA
 			//get average of data
 			double AverageValue = DMean(data, length);
 
-			double Final = 0;
+			double variance = 0;
 
 			for(int i = 0; i < length; i++)
 			{
-				Final += Math.Pow(data[i] - AverageValue, 2);
+				variance += Math.Pow(data[i] - AverageValue, 2);
 			}
 
 			// Sample standard deviation with n - 1; a length of 1 divides by zero.
-			Final /= (length - 1);
+			variance /= (length - 1);
 
-			return Math.Pow(Final, 0.5);
+			return Math.Pow(variance, 0.5);
 		}
 
 		public static double DMean(double[] data, int length)
